@@ -1,0 +1,41 @@
+using UnityEngine;
+
+public class CheckpointIndicator : PlayfieldComponent {
+
+    private int previousHeight = 0;
+    private int checkpointHeight = 100;//meters to next checkpoint, updates every time we reach one
+
+	// Use this for initialization
+	void Start () {
+        base.Start();
+	}
+
+	/// <summary>
+	/// Announces a checkpoint when the player's height, taken modulo 100, climbs to the checkpoint
+	/// height.
+	/// </summary>
+	[SubscriptionDocumentation("", "", "Player", "PlayerReachedCheckpoint", "<int> current height")]
+	void Update () {
+        int currentHeight = (int)BlackBoard.Read<Vector3>("Player", "Position").y;
+        // After the modulo the height is 0 to 99, so with checkpointHeight at 100 metersToGo never
+        // reaches 0.
+        currentHeight %= 100;
+        // Counts only rises; previousHeight is never reset, so a drop from 99 to 0 stops further
+        // updates.
+        if (currentHeight > previousHeight) {
+            previousHeight = currentHeight;
+            int metersToGo = checkpointHeight - currentHeight;
+            metersToGo = Mathf.Clamp(metersToGo, 0, 999);
+            if (metersToGo == 0) {
+                checkpointHeight = 100;
+                SendMessage("Player", "PlayerReachedCheckpoint", currentHeight);
+            }
+            SendMessage(name, "NumberValueDidChange", metersToGo);
+        }
+	}
+
+    private void GetNextCheckpoint() {
+        // E.g. 100 becomes 100 + 50 + 20 = 170.
+        checkpointHeight += 50 + (int)(checkpointHeight * 0.2f); 
+    }
+}

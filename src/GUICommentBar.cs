@@ -1,0 +1,49 @@
+using UnityEngine;
+
+public class GUICommentBar : GameScript 
+{
+	/// <summary>
+	/// The flag changes only when a tween completes, so a Show or Hide sent during an animation is
+	/// ignored or repeated against the old state.
+	/// </summary>
+	bool hidden = true;
+	
+	void Start()
+	{
+		base.Start();
+		Subscribe("GUICommentBar", "Show", Show);
+		Subscribe("GUICommentBar", "Hide", Hide);
+	}
+	
+	void DidHide() {
+		hidden = true;
+	}
+	
+	void DidShow() {
+		hidden = false;
+	}
+	
+	void Show() {
+		if(hidden) {
+			Debug.Log ("guicommentbar::show");
+			Vector3 position = transform.position;
+			// Jumps to y 3 before sliding down. Note it sets the world y while the tween targets
+			// the local y of 0.
+			position.y = 3;
+			transform.position = position;
+			iTween.MoveTo(gameObject, iTween.Hash("y", 0, "islocal", true, "easetype", "linear", "time", 0.5f, "ignoretimescale", true, "oncomplete", "DidShow"));
+		} else {
+			Debug.Log ("attempt to SHOW a hidden commentbar");
+		}
+	}
+	
+	void Hide() {
+		if(!hidden) {
+			Debug.Log ("guicommentbar::hide");
+			iTween.MoveTo(gameObject, iTween.Hash("y", 3, "islocal", true, "easetype", "linear", "time", 0.6f, "ignoretimescale", true, "oncomplete", "DidHide"));
+		} else {
+			Debug.Log ("attempt to HIDE a shown commentbar");
+		}
+	}
+	
+}

@@ -1,0 +1,40 @@
+using UnityEngine;
+
+public class GUIToggleButton : GUISendMessageButton {
+	
+	public bool activeState = false;
+	public string stateBooleanBoard;
+	public string stateBooleanEntry;
+	
+	public Transform activeTransform;
+	public Transform inactiveTransform;
+
+	/// <summary>
+	/// Exactly one of the two visuals is shown, matching the state.
+	/// </summary>
+	private void SelectActiveTransform (bool state) {
+		var onActive = state;
+		var onInactive = !state;
+		activeTransform.gameObject.SetActiveRecursively(onActive);
+		inactiveTransform.gameObject.SetActiveRecursively(onInactive);
+	}
+	
+	void OnEnable () {
+		base.OnEnable();
+		SelectActiveTransform(activeState);
+	}
+	
+	public void Start () {
+		base.Start();
+		// The stored board value overrides the inspector default once Start runs.
+		activeState = BlackBoard.Read<bool>(stateBooleanBoard, stateBooleanEntry);
+		SelectActiveTransform(activeState);
+	}
+	
+	public override void OnButton () {
+		activeState = !activeState;
+		SelectActiveTransform(activeState);
+		// Sends the new state after toggling, so receivers get the value now shown.
+		SendMessage(domain, message, activeState, stringArgument);
+	}
+}

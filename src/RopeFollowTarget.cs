@@ -1,0 +1,41 @@
+using UnityEngine;
+
+/// <summary>
+/// Releases the rope when the followed target reports it died.
+/// </summary>
+public class RopeFollowTarget : PlayfieldComponent
+{
+	bool isFollowingTarget = false;
+	string targetName;
+
+	void Start()
+	{
+		base.Start();
+
+		Subscribe("Rope", "RopeFollowTarget", FollowTarget);
+		Subscribe("Rope", "ReleaseRope", Release);
+	}
+
+	void Release()
+	{
+		isFollowingTarget = false;
+	}
+
+	void FollowTarget(Subscription subscription)
+	{
+		isFollowingTarget = true;
+		targetName = subscription.data[0].Read<string> ();
+		// A subscription is added on every follow; a stale target's Died is filtered out below by
+		// domain.
+		Subscribe (targetName, "Died", TargetDied);
+	}
+
+	void TargetDied(Subscription subscription)
+	{
+		if (isFollowingTarget && subscription.domain == targetName)
+		{
+			isFollowingTarget = false;
+			SendMessage ("Rope", "ReleaseRope");
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class ScrollUV : MonoBehaviour
+{
+    public Material material;
+    public Vector2 offset;
+
+    Vector2 privateOffset;
+	
+	void Update ()
+    {
+	    // The offset accumulates per second, so offset acts as a scroll speed in UV units per
+	    // second.
+	    privateOffset += offset * Time.deltaTime;
+	    material.SetTextureOffset("_MainTex", privateOffset);
+	}
+}
