@@ -316,6 +316,7 @@ public class BalloonEnemy : PlayfieldComponent
 	{
 		isRecovering = true;
 		this.SendMessage(name, "EnemyDidStartRecovery", recoveryTime);
+		Timer.Add(recoveryTime, DisableHitState);
 	}
 	
 	

@@ -54,7 +54,7 @@ public class Collectable : PlayfieldComponent
 		playfieldObject = GetComponent<PlayfieldObject>();
 		playfieldObject.isCollectable = true;
 		
-		if (!playfieldObject){
+		if (playfieldObject){
 			Subscribe(this.name, "CollectableSequenceStarted", SequenceStart);
 		}
 		

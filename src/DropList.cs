@@ -51,8 +51,8 @@ public class DropList  : MonoBehaviour
 	void Update () 
 	{
 		
-		// wobbleitize the awardPrefab
-		if (rewardInstance != null)
+		// wobbleitize the awardPrefab while it is shown
+		if (rewardInstance != null && rewardInstance.active)
 		{
 			// awardPosition is set only when the reward is spawned, so the bob is centred on the
 			// spawn point.

@@ -23,8 +23,8 @@ public class GUIButton : GameScript {
 		Subscribe(name, "TouchDidStart", TouchDidStart);
 		Subscribe(name, "Touch", Touch);
 		Subscribe(name, "TouchDidEnd", TouchDidEnd);
-		Subscribe("Input", "SwipeLeft", Swipe);
-		Subscribe("Input", "SwipeRight", Swipe);
+		Subscribe("GUI", "SwipeLeft", Swipe);
+		Subscribe("GUI", "SwipeRight", Swipe);
 		Subscribe("GUI", "UnselectButtons", Unselect);
 	}
 	
@@ -46,7 +46,7 @@ public class GUIButton : GameScript {
 		oldScale = ourTransform.localScale;
 		
 		iTween.ScaleTo(gameObject, iTween.Hash("scale", originalScale * 0.9f, "time", 0.2f, "ignoretimescale", true));
-		SendMessage("Input", "ButtonDown");
+		SendMessage("InputSFX", "ButtonDown");
 		touchSubscription = Subscribe("GUI", "Touch", Touch);
 	} 
 	

@@ -112,7 +112,7 @@ public class GUISwipeScreen : GameScript {
 		// A touch only cancels a pending page change when no swipe arrived within the last 0.2 s,
 		// so the tail of a swipe does not undo it.
 		if (Time.realtimeSinceStartup - lastSwipeTime > 0.2f) {
-			if (Mathf.FloorToInt(transform.position.x + positionDistance / 2) == springPosition) {
+			if (Mathf.FloorToInt(transform.localPosition.x / screenWidth + positionDistance / 2) == springPosition) {
 				nextSpringPosition = springPosition;
 			}
 		}

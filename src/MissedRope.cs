@@ -4,7 +4,7 @@ public class MissedRope : PlayfieldComponent {
 	// Use this for initialization
 	void Start () {
 		base.Start();
-		Subscribe("Rope", "Missed", Instantiate);
+		Subscribe("Rope", "RopeDidMiss", Instantiate);
 	}
 	
 	void Instantiate(Subscription subscription) {

@@ -146,6 +146,7 @@ public class PlayerStats : PlayfieldComponent {
     Subscribe("Player",  "RopeConnectionSourceDidConnect",     new Callback(FeatherBonusDidDeactivate));
     
     Subscribe("Fire",    "EmitDidEnd",                         new SubscriptionCallback(FireEmitDidEnd));
+    Subscribe("Player",  "SetVelocity",                        new SubscriptionCallback(SetVelocity));
     
     BlackBoard.Write("Player", "Velocity", rigidbody.velocity);
     BlackBoard.Write("Player", "CollectableAttractionRange", itemAttractionRange);
@@ -532,6 +533,10 @@ public class PlayerStats : PlayfieldComponent {
     
     foreach (Transform segment in transform)
       segment.gameObject.active = true;
+  }
+  
+  void SetVelocity(Subscription sub) {
+    rigidbody.velocity = sub.data[0].Read<Vector3>();
   }
   
   void FireEmitDidEnd(Subscription sub) {

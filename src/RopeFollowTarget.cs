@@ -12,8 +12,8 @@ public class RopeFollowTarget : PlayfieldComponent
 	{
 		base.Start();
 
-		Subscribe("Rope", "RopeFollowTarget", FollowTarget);
-		Subscribe("Rope", "ReleaseRope", Release);
+		Subscribe("Rope", "FollowTarget", FollowTarget);
+		Subscribe("Rope", "RopeDidRelease", Release);
 	}
 
 	void Release()
@@ -35,7 +35,7 @@ public class RopeFollowTarget : PlayfieldComponent
 		if (isFollowingTarget && subscription.domain == targetName)
 		{
 			isFollowingTarget = false;
-			SendMessage ("Rope", "ReleaseRope");
+			SendMessage (name, "ReleaseRope");
 		}
 	}
 }

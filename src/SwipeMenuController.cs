@@ -17,8 +17,8 @@ public class SwipeMenuController : PlayfieldComponent
     {
         base.Start();
 
-        Subscribe("Input", "SwipeLeft", Swipe);
-        Subscribe("Input", "SwipeRight", Swipe);
+        Subscribe("GUI", "SwipeLeft", Swipe);
+        Subscribe("GUI", "SwipeRight", Swipe);
         Subscribe("Input", "Touch", Touch);
         Subscribe("Input", "TouchDidEnd", TouchDidEnd);
     }

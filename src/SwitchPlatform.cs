@@ -99,18 +99,18 @@ public class SwitchPlatform : PlayfieldComponent {
                 
         } // switch
         
+        // HANDLE COOLDOWN
+        canActivate = false;
+        Timer.Add(activationCooldown, ReallowActivation);
+        
         // The activation message is sent again on the domain after a toggle. When this switch
         // listens for that same message, that can call Activate again, but it is blocked by the
-        // cooldown set below.
+        // cooldown set above.
         if (hasActivated)
             if (activationMessage.Length > 0) {
                 string domain = customDomain.Length > 0 ? customDomain : name;
                 SendMessage(domain, activationMessage);
             }
-        
-        // HANDLE COOLDOWN
-        canActivate = false;
-        Timer.Add(activationCooldown, ReallowActivation);
         
     } // Activate
     

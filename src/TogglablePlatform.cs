@@ -22,7 +22,7 @@ public class TogglablePlatform : PlayfieldComponent {
         // An empty customDomain means this object's name is the domain for received and sent
         // messages.
         string domain = customDomain.Length == 0 ? name : customDomain;
-        Subscribe(name, "RopeHit", RopeHit);
+        Subscribe(name, "RopeThrownTo", RopeHit);
         Subscribe(domain, turnOnMessageRecv, TurnOn);
         Subscribe(domain, turnOffMessageRecv, TurnOff);
         Subscribe(domain, toggleMessageRecv, Toggle);
