@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Base of every test: a fresh engine, boards, input and PlayerPrefs file, and a record of the
+/// messages a test listens to.
+/// </summary>
+public abstract class SceneTest : IDisposable {
+	
+	readonly List<Subscription> listening = new List<Subscription>();
+	
+	protected SceneTest(){
+		Engine.Reset();
+		foreach (string board in BlackBoard.GetAllBoardNames()){
+			BlackBoard.Clear(board);
+		}
+		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid() + ".prefs");
+		Screen.width = 640;
+		Screen.height = 960;
+		Application.platform = RuntimePlatform.WindowsPlayer;
+		Time.timeScale = 1f;
+	}
+	
+	public void Dispose(){
+		foreach (Subscription subscription in listening){
+			subscription.UnSubscribe();
+		}
+		Engine.Reset();
+		File.Delete(PlayerPrefs.path);
+	}
+	
+	/// <summary>
+	/// Every delivery of domain/message from now on, one array of arguments each.
+	/// </summary>
+	protected List<MessageData[]> Listen(string domain, string message){
+		List<MessageData[]> heard = new List<MessageData[]>();
+		Subscription subscription = null;
+		subscription = Dispatcher.Subscribe(domain, message, (Subscription sub) => heard.Add(sub.data));
+		listening.Add(subscription);
+		return heard;
+	}
+	
+	/// <summary>
+	/// A scene object with the given components added in order, optionally under a parent.
+	/// </summary>
+	protected static GameObject Make(string name, params Type[] components){
+		GameObject gameObject = new GameObject(name);
+		foreach (Type type in components){
+			gameObject.AddComponent(type);
+		}
+		return gameObject;
+	}
+	
+	protected static GameObject Make(string name, Vector3 position, params Type[] components){
+		GameObject gameObject = Make(name, components);
+		gameObject.transform.position = position;
+		return gameObject;
+	}
+	
+	/// <summary>
+	/// A prefab (an asset: no callbacks until instantiated) with the given components.
+	/// </summary>
+	protected static GameObject Prefab(string name, params Type[] components){
+		GameObject gameObject = Engine.Prefab(new GameObject(name));
+		foreach (Type type in components){
+			gameObject.AddComponent(type);
+		}
+		return gameObject;
+	}
+}
