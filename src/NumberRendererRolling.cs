@@ -44,6 +44,8 @@ public class NumberRendererRolling : GameScript {
 				digits[i].numbers[j].active = false;
 			}
 		}
+		
+		Subscribe(name, "NumberValueDidChange", SetValue);
 	}
 
 	bool isUpdateNeeded = false;

@@ -504,9 +504,12 @@ public class RopeController : PlayfieldComponent
 					potentialTarget = orderedTargets[orderedTargetIndex].objectName;
 					orderedTargetIndex++;
 				}
+				else
+				{
+					break;
+				}
 
-
-			} while (!throwToTarget && orderedTargetIndex < orderedTargets.Count); // Enumerate the targeting filter (lethality) and the ordering (while in range)
+			} while (!throwToTarget); // Enumerate the targeting filter (lethality) and the ordering (while in range)
 		}
 	}
 

@@ -141,10 +141,12 @@ namespace UnityEngine
 			foreach (AnimationState s in states.ToArray()) if (s.enabled) s.Advance(deltaTime);
 		}
 
+		// A copy starts fresh as in Unity (states stopped and rewound, then the default clip plays
+		// by itself if playAutomatically).
 		internal override void AfterClone()
 		{
 			List<AnimationState> copies = new List<AnimationState>();
-			foreach (AnimationState s in states) copies.Add(s.Copy());
+			foreach (AnimationState s in states) { AnimationState c = s.Copy(); c.enabled = false; c.time = 0f; copies.Add(c); }
 			states = copies;
 			touched = false;
 		}
@@ -174,6 +176,9 @@ namespace UnityEngine
 		}
 
 		public void Stop() { isPlaying = false; played = 0f; }
+
+		// A copy is silent until played, as in Unity.
+		internal override void AfterClone() { Stop(); }
 
 		internal override void EngineTick(float deltaTime)
 		{
@@ -259,7 +264,8 @@ namespace UnityEngine
 			} else pending = 0f;
 		}
 
-		internal override void AfterClone() { alive = new List<Particle>(alive); }
+		// A copy starts with no particles, as in Unity (live particles are not copied).
+		internal override void AfterClone() { alive = new List<Particle>(); pending = 0f; }
 
 		static ParticleEmitter() { Engine.OnReset += () => random = new System.Random(1); }
 	}

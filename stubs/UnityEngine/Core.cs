@@ -308,6 +308,7 @@ public sealed class GameObject : Object {
 			}
 		}
 		Component c = (Component)Activator.CreateInstance(type, true);
+		if (c is MonoBehaviour) FillSerialized(c, 0);
 		c.go = this;
 		components.Add(c);
 		Component.all.Add(c);
@@ -315,6 +316,28 @@ public sealed class GameObject : Object {
 		MonoBehaviour mb = c as MonoBehaviour;
 		if (mb != null && isLive) mb.Activate();
 		return c;
+	}
+
+	/// <summary>
+	/// As the inspector does for a script: serialized fields left null become an empty string,
+	/// an empty array or list, or a new [Serializable] object, filled the same way.
+	/// </summary>
+	static void FillSerialized(object target, int depth) {
+		for (Type type = target.GetType(); type != null && type.Assembly != typeof(Object).Assembly; type = type.BaseType) {
+			foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+				if (f.GetValue(target) != null || f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+				Type ft = f.FieldType;
+				if (ft == typeof(string)) f.SetValue(target, "");
+				else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+				else if (depth < 7 && ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+					&& ft.GetConstructor(Type.EmptyTypes) != null) {
+					object value = Activator.CreateInstance(ft);
+					FillSerialized(value, depth + 1);
+					f.SetValue(target, value);
+				}
+			}
+		}
 	}
 
 	public T GetComponent<T>() where T : Component {
