@@ -261,7 +261,7 @@ public class PlayerStats : PlayfieldComponent {
 
   void OnTriggerEnter (Collider hit) {
     // The object the rope is attached to cannot kill the player by trigger contact.
-    if ( BlackBoard.Read<bool>(hit.name, "IsLethal") ) {
+    if ( hit.name != ropeConnectedObject &&  BlackBoard.Read<bool>(hit.name, "IsLethal") ) {
       this.SendMessage("Player", "HitEnemy");
     }
     if ( hit.tag == "Finish" ) {
@@ -481,7 +481,7 @@ public class PlayerStats : PlayfieldComponent {
     
     // A connection within connectionComboMaxTime of the last award extends the combo; otherwise it
     // restarts at entry 0.
-    if (false) {
+    if (Time.time - lastConnectionComboAward < connectionComboMaxTime) {
       comboLength++;
     } else {
       comboLength = 0;

@@ -801,8 +801,9 @@ public static class Engine {
 	internal static List<KeyValuePair<Object, double>> pendingDestroys = new List<KeyValuePair<Object, double>>();
 	static Dictionary<Type, Dictionary<string, MethodInfo>> methodCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
-	/// <summary>One frame: time, physics, Start, Update, coroutines, engine ticks, LateUpdate, OnGUI,
-	/// the destroys that fell due, then the input's one-frame flags are cleared.</summary>
+	/// <summary>One frame: time, physics, Start, Update, coroutines, engine ticks, LateUpdate,
+	/// OnRenderObject (once: the frame's one render), OnGUI, the destroys that fell due, then the
+	/// input's one-frame flags are cleared.</summary>
 	public static void Step() {
 		if (inStep) throw new InvalidOperationException("Engine.Step called from inside a frame");
 		inStep = true;
@@ -816,6 +817,7 @@ public static class Engine {
 				if (!c.destroyed && c.go.isLive) c.EngineTick(Time.deltaTime);
 			}
 			RunScripts("LateUpdate");
+			RunScripts("OnRenderObject");
 			RunScripts("OnGUI");
 			RunDestroys();
 		} finally {

@@ -230,4 +230,65 @@ public class EnemyTests : SceneTest {
 		Assert.Equal(Vector3.zero, guard.transform.position);
 		Assert.Single(shout);
 	}
+	
+	[Fact]
+	public void Enemies_LoveLogRopesPlayerThenSwingsAwayAndBack(){
+		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
+		Player(new Vector3(3, 0, 0)).GetComponent<PlayfieldObject>().isRopable = true;
+		GameObject branch = Make("Branch", new Vector3(-3, 0, 0), typeof(SphereCollider), typeof(PlayfieldObject));
+		branch.layer = LayerMask.NameToLayer("Playfield");
+		branch.GetComponent<PlayfieldObject>().isRopable = true;
+		GameObject log = Make("Log", typeof(Rope), typeof(EnemyLoveLog));
+		log.rigidbody.useGravity = false;
+		log.transform.parent = Make("Tree").transform;
+		var thrown = Listen("Log", "RopeConnectionSourceDidConnect");
+		Engine.Step();
+		Assert.Equal("Player", thrown[0][0].Read<string>());
+		Assert.Null(log.transform.parent);
+		Engine.Run(7.8f);
+		Assert.Single(thrown);
+		Engine.Run(0.4f);
+		Assert.Equal("Branch", thrown[1][0].Read<string>());
+		Engine.Run(4.6f);
+		Assert.Equal(2, thrown.Count);
+		Engine.Run(0.5f);
+		Assert.Equal("Player", thrown[2][0].Read<string>());
+	}
+	
+	[Fact]
+	public void Enemies_VerticalWalkerTurnsAtTheLedge(){
+		GameObject ground = Make("Ground", new Vector3(0, -2.2f, 0), typeof(SphereCollider));
+		ground.layer = LayerMask.NameToLayer("LevelGeometry");
+		ground.GetComponent<SphereCollider>().radius = 2f;
+		GameObject walker = Make("Walker", typeof(Rigidbody), typeof(EnemyWalkingVertical));
+		walker.rigidbody.isKinematic = true;
+		walker.rigidbody.useGravity = false;
+		walker.GetComponent<EnemyWalkingVertical>().assetLinkName = "asset";
+		Animation look = Make("asset", typeof(Animation)).GetComponent<Animation>();
+		look.transform.parent = walker.transform;
+		foreach (string clip in new[] { "walk", "jump", "idle" }) look.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
+		Engine.Run(0.5f);
+		Assert.Equal(-0.5f, walker.transform.position.x, 1);
+		Assert.Equal(1f, walker.transform.localScale.x);
+		Engine.Run(0.7f);
+		Assert.Equal(0f, walker.transform.position.x, 1);
+		Assert.Equal(-1f, walker.transform.localScale.x);
+	}
+	
+	[Theory]
+	[InlineData(EnemyThrower.ThrowerType.Fire, "Firethrower")]
+	[InlineData(EnemyThrower.ThrowerType.Steam, "Steamthrower")]
+	public void Enemies_ThrowerEmitsItsParticlesFromTheEmitterEveryFrame(EnemyThrower.ThrowerType type, string particle){
+		GameObject thrower = Make("Thrower", typeof(EnemyThrower));
+		thrower.GetComponent<EnemyThrower>().throwerType = type;
+		Transform arm = Make("firethrower_arm").transform;
+		arm.parent = thrower.transform;
+		Make("fire_emitter", new Vector3(2, 1, 0)).transform.parent = arm;
+		var drawn = Listen("ParticleRenderer", "DrawParticle");
+		Engine.Step(3);
+		Assert.Equal(3, drawn.Count);
+		Assert.Equal(new Vector3(2, 1, 0), drawn[2][0].Read<Vector3>());
+		Assert.Equal(particle, drawn[2][1].Read<string>());
+		Assert.Equal(Vector3.left, drawn[2][2].Read<Vector3>());
+	}
 }

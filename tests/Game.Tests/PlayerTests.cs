@@ -8,8 +8,7 @@ public class PlayerTests : SceneTest {
 	/// main camera seeing y -5..5.
 	/// </summary>
 	internal static GameObject MakePlayer(Vector3 at, bool gravity = false){
-		new GameObject("FollowCamera").AddComponent<Camera>().gameObject.tag = "MainCamera";
-		GameObject.Find("FollowCamera").transform.position = new Vector3(0, 0, -10);
+		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
 		Transform root = new GameObject("PlayerRoot").transform;
 		new GameObject("Britney").transform.parent = root;
 		GameObject p = new GameObject("Player");

@@ -108,6 +108,19 @@ public class RopeTests : RopeScene {
 		Assert.Equal("A", RopeUtils.FindNearestRopeable(Vector2.zero));
 	}
 	
+	[Fact]
+	public void Rope_SteeredThrowWithFallbackKeepsOffPreviousTarget(){
+		Thing("A", 3, 0, true); Thing("B", 0, 7, true);
+		Player(Vector3.zero);
+		Engine.Step();
+		Send("Player", "ThrowRopeTo", new Vector2(3, 0));
+		Send("Player", "ReleaseRope");
+		Send("Player", "ThrowRopeToNearestInRange", 30f, new Vector2(0, -1), true);
+		Assert.False(Connected);
+		Send("Player", "ThrowRopeToNearestInRange", 30f, new Vector2(0, 1), true);
+		Assert.Equal("B", BlackBoard.Read<string>("Player", "RopeConnectionTarget"));
+	}
+	
 	[Theory]
 	[InlineData(typeof(ReleaseRopeOnCollision), "RopeDidReleaseOnCollision", true)]
 	[InlineData(typeof(DestroyRopeOnCollision), "RopeDidDestroy", false)]

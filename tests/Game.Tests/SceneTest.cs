@@ -23,6 +23,7 @@ public abstract class SceneTest : IDisposable {
 		Screen.height = 960;
 		Application.platform = RuntimePlatform.WindowsPlayer;
 		Time.timeScale = 1f;
+		UnityEngine.Random.seed = 1;
 	}
 	
 	public void Dispose(){
