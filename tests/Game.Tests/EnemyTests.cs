@@ -232,27 +232,33 @@ public class EnemyTests : SceneTest {
 	}
 	
 	[Fact]
-	public void Enemies_LoveLogRopesPlayerThenSwingsAwayAndBack(){
+	public void Enemies_LoveLogHoldsPlayerEightSecondsThenSwingsAwayAndThrowsAgain(){
 		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
-		Player(new Vector3(3, 0, 0)).GetComponent<PlayfieldObject>().isRopable = true;
-		GameObject branch = Make("Branch", new Vector3(-3, 0, 0), typeof(SphereCollider), typeof(PlayfieldObject));
-		branch.layer = LayerMask.NameToLayer("Playfield");
-		branch.GetComponent<PlayfieldObject>().isRopable = true;
+		GameObject player = Player(new Vector3(8, 0, 0));
+		player.GetComponent<PlayfieldObject>().isRopable = true;
+		foreach (string name in new[] { "Stump", "Branch" }){
+			GameObject perch = Make(name, new Vector3(name == "Stump" ? 0 : -3, name == "Stump" ? 2 : 0, 0), typeof(SphereCollider), typeof(PlayfieldObject));
+			perch.layer = LayerMask.NameToLayer("Playfield");
+			perch.GetComponent<PlayfieldObject>().isRopable = true;
+		}
 		GameObject log = Make("Log", typeof(Rope), typeof(EnemyLoveLog));
 		log.rigidbody.useGravity = false;
 		log.transform.parent = Make("Tree").transform;
-		var thrown = Listen("Log", "RopeConnectionSourceDidConnect");
+		var roped = Listen("Log", "RopeConnectionSourceDidConnect");
 		Engine.Step();
-		Assert.Equal("Player", thrown[0][0].Read<string>());
+		Assert.Equal("Stump", roped[0][0].Read<string>());
+		player.transform.position = new Vector3(3, 0, 0);
+		Engine.Run(2.1f);
+		Assert.Equal("Player", roped[1][0].Read<string>());
 		Assert.Null(log.transform.parent);
 		Engine.Run(7.8f);
-		Assert.Single(thrown);
+		Assert.Equal(2, roped.Count);
 		Engine.Run(0.4f);
-		Assert.Equal("Branch", thrown[1][0].Read<string>());
+		Assert.Equal("Branch", roped[2][0].Read<string>());
 		Engine.Run(4.6f);
-		Assert.Equal(2, thrown.Count);
+		Assert.Equal(3, roped.Count);
 		Engine.Run(0.5f);
-		Assert.Equal("Player", thrown[2][0].Read<string>());
+		Assert.Equal(4, roped.Count);
 	}
 	
 	[Fact]

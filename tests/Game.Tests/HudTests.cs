@@ -159,4 +159,21 @@ public class HudTests : SceneTest {
 		Engine.Run(1.2f);
 		Assert.Equal(new Vector3(-0.5f, 0.5f, 0), text.transform.position);
 	}
+	
+	[Fact]
+	public void CommentBar_SlidesInRealTimeAndIgnoresRepeatedRequests(){
+		Transform bar = Make("GUICommentBar", new Vector3(0, 1, 0), typeof(GUICommentBar)).transform;
+		Engine.Step();
+		Time.timeScale = 0f;
+		Send("GUICommentBar", "Hide");
+		Engine.Run(0.7f);
+		Assert.Equal(1f, bar.position.y);
+		Send("GUICommentBar", "Show");
+		Assert.Equal(3f, bar.position.y);
+		Engine.Run(0.6f);
+		Assert.Equal(0f, bar.position.y, 3);
+		Send("GUICommentBar", "Show");
+		Engine.Step();
+		Assert.Equal(0f, bar.position.y, 3);
+	}
 }

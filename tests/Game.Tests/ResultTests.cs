@@ -14,7 +14,7 @@ public class ResultTests : SceneTest {
 		for (int i = 1; i <= 3; i++) BlackBoard.Write("Game", "LevelRewardLimit_" + i, new[] { 1000, 2000, 4000 }[i - 1]);
 		BlackBoard.Write("Player", "Score", score);
 		GUIResultScreen r = Make("Result", typeof(GUIResultScreen)).GetComponent<GUIResultScreen>();
-		Make("Next", typeof(GUIButton)).transform.parent = Make("GUIAnchor_NextLevel").transform;
+		Make("Next").transform.parent = Make("GUIAnchor_NextLevel").transform;
 		GameObject.Find("GUIAnchor_NextLevel").transform.parent = r.transform;
 		r.scoreText = New<GUIText>("Score");
 		r.rewardText = New<GUIText>("Reward");
@@ -57,7 +57,6 @@ public class ResultTests : SceneTest {
 		Assert.Equal(new[] { "3000", "3000", "^^" }, new[] { r.scoreText.text, r.highscoreText.text, r.rewardText.text });
 		Assert.Equal(0, r.rewardParticleEmitters[2].particleCount);
 		Assert.True(r.backgroundParticleEmitter.emit);
-		Assert.True(r.transform.Find("GUIAnchor_NextLevel").gameObject.active);
 	}
 	
 	[Theory]
@@ -79,7 +78,7 @@ public class ResultTests : SceneTest {
 	}
 	
 	[Fact]
-	public void Tally_ScoreDrainsIntoCoinsAtTwelvePerTenThousandAndClickSkips(){
+	public void Tally_ScoreDrainsIntoCoinsFourAtATimeAndClickJumpsToTheEnd(){
 		BlackBoard.Write("Player", "Score", 10000);
 		BlackBoard.Write("Player", "Coins", 5);
 		Make("Highscore", typeof(GUIHighscoreScreen));

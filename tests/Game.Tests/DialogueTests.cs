@@ -1,0 +1,91 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class DialogueTests : SceneTest {
+	
+	/// <summary>
+	/// A dialogue box as the scene holds one: two talker anchors with heads and bubbles, the top
+	/// and bottom texts, and one entry typed at 20 characters a second.
+	/// </summary>
+	static TalkingHeadDialog Dialog(string name, string text){
+		GameObject d = new GameObject(name);
+		foreach (string side in new[] { "Talker_0", "Talker_1" }){
+			Transform t = new GameObject(side).transform;
+			t.parent = d.transform;
+			foreach (string part in new[] { "head_britney", "head_gator", "bubble_normal_l", "bubble_threat_l" }) new GameObject(part).transform.parent = t;
+		}
+		Make("Dialog_0_Top", typeof(GUIText)).transform.parent = d.transform;
+		Make("Dialog_1_Bottom", typeof(GUIText)).transform.parent = d.transform;
+		TalkingHeadDialog dialog = d.AddComponent<TalkingHeadDialog>();
+		dialog.entries.Add(new TalkingHeadDialog.Entry { name = TalkingHeadDialog.Name.britney, bubbleStyle = TalkingHeadDialog.BubbleStyle.normal_l,
+			typingSpeed = 0.05f, skipableDelay = 5f, isClearedWhenFinished = true, dialog = text });
+		return dialog;
+	}
+	
+	/// <summary>
+	/// The dialogue camera, the comment bar and the talking-head control with its dynamic box.
+	/// </summary>
+	static GameObject Heads(params TalkingHeadControl.TalkingHeadControlEntry[] map){
+		Make("DialogCamera", typeof(Camera));
+		Make("GUICommentBar", new Vector3(0, 3, 0), typeof(GUICommentBar));
+		GameObject control = new GameObject("TalkingHeads");
+		Dialog("dialogue_dynamic", "").transform.parent = control.transform;
+		control.AddComponent<TalkingHeadControl>().talkingheadControlMap = map;
+		return control;
+	}
+	
+	static string Top(TalkingHeadDialog d){
+		return d.transform.Find("Dialog_0_Top").GetComponent<GUIText>().text;
+	}
+	
+	[Fact]
+	public void Dialogues_JokerCueRunsNextDialogTypedWithHeadAndCommentBarClickEndsIt(){
+		Heads();
+		TalkingHeadDialog dialog = Dialog("Dialog_0", "Hi!");
+		Make("Joker", typeof(Joker));
+		var started = Listen("DialogueControl", "DialogueDidStart");
+		var finished = Listen("DialogueControl", "DialogueDidFinish");
+		Transform bar = GameObject.Find("GUICommentBar").transform;
+		Engine.Step();
+		Dispatcher.SendMessage("Bada", "Bum");
+		Assert.Equal("Dialog_0", started[0][0].Read<string>());
+		Engine.Run(0.6f);
+		Assert.Equal("Hi!", Top(dialog));
+		Transform talker = dialog.transform.Find("Talker_0");
+		Assert.Equal(new[] { true, false, true, false }, new[] { "head_britney", "head_gator", "bubble_normal_l", "bubble_threat_l" }.Select(n => talker.Find(n).gameObject.active));
+		Assert.Equal(0f, bar.position.y, 3);
+		Assert.Empty(finished);
+		
+		Input.SetMouseButton(0, true);
+		Engine.Step();
+		Input.SetMouseButton(0, false);
+		Engine.Step();
+		Assert.Equal("Dialog_0", finished[0][0].Read<string>());
+		Assert.Equal("", Top(dialog));
+		Engine.Run(0.7f);
+		Assert.Equal(3f, bar.position.y, 3);
+	}
+	
+	[Theory]
+	[InlineData(false, false, 1)]
+	[InlineData(false, true, 2)]
+	[InlineData(true, false, 0)]
+	public void Dialogues_MappedEventFillsLevelValuesRepeatsOnlyIfAlwaysShownNotInTutorial(bool tutorial, bool alwaysShow, int runs){
+		BlackBoard.Write("Game", "Chapter", 1);
+		BlackBoard.Write("Game", "Level", 2);
+		BlackBoard.Write("Game", "LevelParTime", 45.7f);
+		BlackBoard.Write("Game", "LevelRewardLimit_3", 300);
+		BlackBoard.Write("Game", "TutorialLevel", tutorial);
+		GameObject heads = Heads(new TalkingHeadControl.TalkingHeadControlEntry { dialogueName = "hurry", domain = "Game", message = "ParTimeHalfWayPassed",
+			talker = TalkingHeadDialog.Name.gator, alwaysShow = alwaysShow, dialogue = "%c: %p s, %h to go, %3 for gold" });
+		var started = Listen("DialogueControl", "DialogueDidStart");
+		Engine.Step();
+		Dispatcher.SendMessage("Game", "ParTimeHalfWayPassed");
+		Dispatcher.SendMessage("Game", "ParTimeHalfWayPassed");
+		Engine.Run(2.5f);
+		Assert.Equal(runs, started.Count);
+		TalkingHeadDialog dynamic = heads.GetComponentInChildren<TalkingHeadDialog>();
+		Assert.Equal(runs > 0 ? "1-2: 45 s, 22 to go, 300 for gold" : "", Top(dynamic));
+	}
+}

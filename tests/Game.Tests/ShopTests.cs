@@ -1,0 +1,88 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class ShopTests : SceneTest {
+	
+	/// <summary>
+	/// The level's input object, a coin counter holding five collected coins, and the shop (a
+	/// type the game keeps internal) with one item slot at viewport (0.1, 0.5) once slid in,
+	/// selling one item as its inspector would list it.
+	/// </summary>
+	static GameObject Shop(int price, float rarity = 1f){
+		Make("Input", typeof(DpadProperties)).GetComponent<DpadProperties>().dpadControlScheme = DpadProperties.DpadControlScheme.None;
+		GameObject.Find("Input").AddComponent<GeneralInput>();
+		Make("CoinRenderer", typeof(GUICoinIndicator));
+		Type type = typeof(PlayerStats).Assembly.GetType("CheckpointShopController");
+		Type entryType = type.GetNestedType("ShopSellableEntry");
+		GameObject shop = Make("CheckpointShop", type);
+		object entry = Activator.CreateInstance(entryType);
+		Array entries = Array.CreateInstance(entryType, 1);
+		entries.SetValue(entry, 0);
+		Set(entry, "itemText", "Magnet", "rarity", rarity, "basePrice", price, "collectionPrefab", Prefab("MagnetBonus"));
+		GUIText item = Make("Item", new Vector3(0.1f, 0.5f, 0), typeof(GUIText)).GetComponent<GUIText>();
+		GUIText cost = Make("Price", new Vector3(0.5f, 0.5f, 0), typeof(GUIText)).GetComponent<GUIText>();
+		item.transform.parent = cost.transform.parent = shop.transform;
+		Set(shop.GetComponent(type), "shopSellableItems", entries, "itemTexts", new[] { item }, "priceTexts", new[] { cost });
+		Engine.Step();
+		for (int i = 0; i < 5; i++) Dispatcher.SendMessage("Player", "DidCollect", "Coin_" + i, "", "Coin");
+		return shop;
+	}
+	
+	static void Set(object target, params object[] pairs){
+		for (int i = 0; i < pairs.Length; i += 2) target.GetType().GetField((string)pairs[i]).SetValue(target, pairs[i + 1]);
+	}
+	
+	static void Tap(float x, float y){
+		Input.SetMousePosition(new Vector3(x, y, 0));
+		Input.SetMouseButton(0, true);
+		Engine.Step();
+		Input.SetMouseButton(0, false);
+		Engine.Step();
+	}
+	
+	[Fact]
+	public void Shop_EnteringStopsTimeBuyingTappedItemLeavesAndNextCheckpointReopens(){
+		GameObject shop = Shop(3);
+		var bought = Listen("Player", "DidBuyItem");
+		var coins = Listen("CoinRenderer", "NumberValueDidChange");
+		var left = Listen("Player", "PlayerDidExitShop");
+		Assert.Equal(0.7f, shop.transform.position.y);
+		Dispatcher.SendMessage("Player", "PlayerDidEnterShop");
+		Engine.Run(1.2f);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(0f, shop.transform.position.y, 3);
+		Assert.Equal("Magnet", shop.transform.Find("Item").GetComponent<GUIText>().text);
+		Assert.Equal("3", shop.transform.Find("Price").GetComponent<GUIText>().text);
+		
+		Tap(70, 475);
+		Assert.Equal(new object[] { 3, 0, "MagnetBonus" }, new object[] { bought[0][0].Read<int>(), bought[0][1].Read<int>(), bought[0][2].Read<string>() });
+		Assert.Equal(2, coins[coins.Count - 1][0].Read<int>());
+		Assert.Single(left);
+		Engine.Run(1.2f);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(0.7f, shop.transform.position.y, 3);
+		
+		Dispatcher.SendMessage("Player", "PlayerDidEnterShop");
+		Engine.Run(0.2f);
+		Assert.Equal(1f, Time.timeScale);
+		Dispatcher.SendMessage("Player", "PlayerReachedCheckpoint", 100);
+		Dispatcher.SendMessage("Player", "PlayerDidEnterShop");
+		Engine.Run(0.2f);
+		Assert.True(Time.timeScale < 1f);
+	}
+	
+	[Theory]
+	[InlineData(5, 70, 475)]
+	[InlineData(3, 600, 100)]
+	public void Shop_TapOutsideLeavesAndPriceEqualToCoinsIsNotBought(int price, float x, float y){
+		Shop(price);
+		var bought = Listen("Player", "DidBuyItem");
+		var left = Listen("Player", "PlayerDidExitShop");
+		Dispatcher.SendMessage("Player", "PlayerDidEnterShop");
+		Engine.Run(1.2f);
+		Tap(x, y);
+		Assert.Empty(bought);
+		Assert.Equal(price == 5 ? 0 : 1, left.Count);
+	}
+}
