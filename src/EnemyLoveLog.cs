@@ -17,12 +17,12 @@ public class EnemyLoveLog : PlayfieldComponent {
 	void Start() 
 	{
 		base.Start();
-		ThrowRope();
-		// The first throw happens even off screen; later throws need the log to be visible.
-		isFirstConnection = false;
 		connectionTimer = Timer.Add(2.0f, ThrowRope, true);
 		Subscribe(name, "RopeConnectionSourceDidConnect", RopeConnectionSourceDidConnect);
 		Subscribe("Player", "RopeConnectionSourceDidConnect", PlayerConnected);
+		ThrowRope();
+		// The first throw happens even off screen; later throws need the log to be visible.
+		isFirstConnection = false;
 	}
 	
 	private void ThrowRope()

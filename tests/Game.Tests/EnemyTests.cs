@@ -20,8 +20,9 @@ public class EnemyTests : SceneTest {
 		b.layer = LayerMask.NameToLayer("Playfield");
 		PlayfieldObject o = b.GetComponent<PlayfieldObject>();
 		o.isRopable = o.isLethal = true;
-		Make("balloon_asset", at, typeof(Animation)).GetComponent<Animation>().clip = new AnimationClip { name = "float", length = 1f };
-		GameObject.Find("balloon_asset").transform.parent = b.transform;
+		Animation look = Make("balloon_asset", at, typeof(Animation)).GetComponent<Animation>();
+		look.clip = new AnimationClip { name = "float", length = 1f };
+		look.transform.parent = b.transform;
 		foreach (Type t in more) b.AddComponent(t);
 		return b;
 	}
@@ -59,6 +60,7 @@ public class EnemyTests : SceneTest {
 		Assert.True(Vector3.Distance(balloon.transform.position, reward) < 0.5f);
 	}
 	
+	// The mended fault: StartRecovery's timer now ends the recovery (EnemyDidRecover) after recoveryTime.
 	[Fact]
 	public void Enemies_BalloonReleasedFromRopeMovesAgainAfterRecoveryTime(){
 		GameObject balloon = Balloon(new Vector3(6, 0, 0), typeof(Attractor));
@@ -178,7 +180,7 @@ public class EnemyTests : SceneTest {
 	}
 	
 	[Fact]
-	public void Enemies_WalkerPacesItsPlatformAndJumpsAtPlayerAhead(){
+	public void Enemies_WalkerWalksTheGroundAndJumpsOnlyAtPlayerAhead(){
 		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
 		GameObject ground = Make("Ground", new Vector3(0, -10, 0), typeof(SphereCollider));
 		ground.layer = LayerMask.NameToLayer("LevelGeometry");
@@ -193,9 +195,11 @@ public class EnemyTests : SceneTest {
 		foreach (string clip in new[] { "walk", "jump", "idle" }) look.AddClip(new AnimationClip { name = clip, length = 1f, wrapMode = WrapMode.Loop }, clip);
 		Engine.Run(1f);
 		Assert.Equal(-1f, walker.transform.position.x, 1);
+		player.transform.position = new Vector3(0.5f, 0, 0);
+		Engine.Run(0.5f);
 		Assert.True(look.IsPlaying("walk"));
 		
-		player.transform.position = new Vector3(-3, 0, 0);
+		player.transform.position = new Vector3(-3.5f, 0, 0);
 		Engine.Run(0.3f);
 		Assert.True(look.IsPlaying("idle"));
 		Assert.False(walker.rigidbody.useGravity);
