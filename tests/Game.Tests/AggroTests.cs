@@ -4,15 +4,6 @@ using Xunit;
 
 public class AggroTests : SceneTest {
 	
-	static GameObject Player(Vector3 at, params Type[] more){
-		GameObject p = Make("Player", at, typeof(SphereCollider), typeof(Rigidbody), typeof(PlayfieldObject));
-		p.tag = "Player";
-		p.layer = LayerMask.NameToLayer("Playfield");
-		p.rigidbody.isKinematic = true;
-		foreach (Type t in more) p.AddComponent(t);
-		return p;
-	}
-	
 	static float Aggro(string name){
 		return BlackBoard.Read<float>(name, "Aggro");
 	}

@@ -4,16 +4,6 @@ using Xunit;
 
 public class EnemyTests : SceneTest {
 	
-	// The player as its scene holds it (kept still here), with the given extra components.
-	static GameObject Player(Vector3 at, params Type[] more){
-		GameObject p = Make("Player", at, typeof(SphereCollider), typeof(Rigidbody), typeof(PlayfieldObject));
-		p.tag = "Player";
-		p.layer = LayerMask.NameToLayer("Playfield");
-		p.rigidbody.isKinematic = true;
-		foreach (Type t in more) p.AddComponent(t);
-		return p;
-	}
-	
 	// A lethal, ropable balloon with its animated asset child.
 	static GameObject Balloon(Vector3 at, params Type[] more){
 		GameObject b = Make("Balloon", at, typeof(SphereCollider), typeof(PlayfieldObject), typeof(BalloonEnemy));

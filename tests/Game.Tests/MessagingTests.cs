@@ -74,12 +74,13 @@ public class MessagingTests : SceneTest {
 	
 	[Fact]
 	public void Board_ConvertsLikeMessagesAndGoesWithItsObject(){
-		// Collectable sends its enum, PlayerStats reads an int; touches send Vector2, readers ask Vector3.
-		var heard = Listen("Player", "SetAttributeModifier");
-		Dispatcher.SendMessage("Player", "SetAttributeModifier", PlayerStats.AttributeModifierType.Multiply, 2.7f, new Vector2(1, 2));
-		Assert.Equal(2, heard[0][0].Read<int>());
-		Assert.Equal(2, heard[0][1].Read<int>());
-		Assert.Equal(new Vector3(1, 2, 0), heard[0][2].Read<Vector3>());
+		// Collectable sends its enum, PlayerStats reads an int; GUIInput sends a Vector2, TouchablePlatform reads a Vector3.
+		var bonus = Listen("Player", "SetAttributeModifier");
+		var touch = Listen("GUI", "TouchDidStart");
+		Dispatcher.SendMessage("Player", "SetAttributeModifier", "shieldState", PlayerStats.AttributeModifierType.Assign, 1f, 2f);
+		Dispatcher.SendMessage("GUI", "TouchDidStart", new Vector2(1, 2), "");
+		Assert.Equal(4, bonus[0][1].Read<int>());
+		Assert.Equal(new Vector3(1, 2, 0), touch[0][0].Read<Vector3>());
 		// RopeController calls .Length on a target only TargetIndicator writes.
 		Assert.Equal("", BlackBoard.Read<string>("Player", "TargetIndicatorTarget"));
 		// BlackboardTesting (internal) shows the boards in the inspector.

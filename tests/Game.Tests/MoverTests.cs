@@ -5,15 +5,6 @@ using Xunit;
 
 public class MoverTests : SceneTest {
 	
-	static GameObject Player(Vector3 at, params Type[] more){
-		GameObject p = Make("Player", at, typeof(SphereCollider), typeof(Rigidbody), typeof(PlayfieldObject));
-		p.tag = "Player";
-		p.layer = LayerMask.NameToLayer("Playfield");
-		p.rigidbody.isKinematic = true;
-		foreach (Type t in more) p.AddComponent(t);
-		return p;
-	}
-	
 	static MoveAlongPath Path(MoveAlongPath.On on, MoveAlongPath.MoveMode mode, MoveAlongPath.WrapMode wrap){
 		GameObject lift = Make("Lift", Vector3.zero, typeof(SphereCollider), typeof(PlayfieldObject), typeof(MoveAlongPath));
 		lift.layer = LayerMask.NameToLayer("Playfield");

@@ -63,6 +63,20 @@ public abstract class SceneTest : IDisposable {
 	}
 	
 	/// <summary>
+	/// The player as its scene holds it, kept still, with the given extra components.
+	/// </summary>
+	protected static GameObject Player(Vector3 at, params Type[] more){
+		GameObject player = Make("Player", at, typeof(SphereCollider), typeof(Rigidbody), typeof(PlayfieldObject));
+		player.tag = "Player";
+		player.layer = LayerMask.NameToLayer("Playfield");
+		player.rigidbody.isKinematic = true;
+		foreach (Type type in more){
+			player.AddComponent(type);
+		}
+		return player;
+	}
+	
+	/// <summary>
 	/// A prefab (an asset: no callbacks until instantiated) with the given components.
 	/// </summary>
 	protected static GameObject Prefab(string name, params Type[] components){
