@@ -49,9 +49,12 @@ public class PlatformPartTests : SceneTest {
 		Transform swirl = Child(Child(platform.transform, "grab"), "grab_swirl");
 		Engine.Step();
 		PlatformTests.Throw(platform.transform.position);
+		Vector3 was = Vector3.zero;
 		for (int i = 0; i < 3; i++){
 			Engine.Step(10);
+			Assert.NotEqual(was, swirl.forward);
 			Near(swirl.forward * 7.81f, player.rigidbody.velocity);
+			was = swirl.forward;
 		}
 		Dispatcher.SendMessage("Player", "ReleaseRope");
 		Quaternion rotation = swirl.rotation;
@@ -97,6 +100,7 @@ public class PlatformPartTests : SceneTest {
 		Engine.Step();
 		Dispatcher.SendMessage("Bomb", "RopeThrownTo", "Player");
 		Engine.Run(2.5f);
+		Dispatcher.SendMessage("Bomb", "RopeThrownTo", "Player");
 		Assert.InRange(particles.Count, 20, 26);
 		Assert.Equal(new Vector3(0, 1, 0), particles[0][0].Read<Vector3>());
 		Engine.Run(0.6f);
@@ -121,6 +125,13 @@ public class PlatformPartTests : SceneTest {
 		Dispatcher.SendMessage("Sw", "RopeThrownTo", "Player");
 		Engine.Step();
 		Assert.True(animation.IsPlaying("on"));
+	}
+	
+	[Theory]
+	[InlineData(1, 0, 2, 0.5f, 1, -1)]
+	[InlineData(2, 1, 3, 0.5f, 2, -1.125f)]
+	public void PhysicsUtils_SpringStepIsDamped(float distance, float velocity, float force, float damping, float mass, float result){
+		Assert.Equal(result, PhysicsUtils.SpringSimple(distance, velocity, force, damping, mass), 5);
 	}
 	
 	[Theory]

@@ -35,12 +35,12 @@ public class PlatformTests : SceneTest {
 	}
 	
 	/// <summary>Adds a script the game keeps internal, with its inspector values as name/value pairs.</summary>
-	static Component Inspect(GameObject go, string type, params object[] pairs){
+	static void Inspect(GameObject go, string type, params object[] pairs){
 		Component c = go.AddComponent(typeof(PlayerStats).Assembly.GetType(type));
 		for (int i = 0; i < pairs.Length; i += 2) c.GetType().GetField((string)pairs[i]).SetValue(c, pairs[i + 1]);
-		return c;
 	}
 	
+	/// <summary>The throw RopeController's touch-to-target sends.</summary>
 	internal static void Throw(Vector3 at){
 		Dispatcher.SendMessage("Player", "ThrowRopeTo", (Vector2)at);
 	}
