@@ -256,6 +256,18 @@ public class EnemyTests : SceneTest {
 	}
 	
 	[Fact]
+	public void Enemies_LoveLogWhoseFirstThrowRopesThePlayerHoldsIt(){
+		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
+		Player(new Vector3(3, 0, 0)).GetComponent<PlayfieldObject>().isRopable = true;
+		GameObject log = Make("Log", typeof(Rope), typeof(EnemyLoveLog));
+		log.rigidbody.useGravity = false;
+		log.transform.parent = Make("Tree").transform;
+		Engine.Step();
+		Assert.Equal("Player", BlackBoard.Read<string>("Log", "RopeConnectionTarget"));
+		Assert.Null(log.transform.parent);
+	}
+	
+	[Fact]
 	public void Enemies_VerticalWalkerTurnsAtTheLedge(){
 		GameObject ground = Make("Ground", new Vector3(0, -2.2f, 0), typeof(SphereCollider));
 		ground.layer = LayerMask.NameToLayer("LevelGeometry");

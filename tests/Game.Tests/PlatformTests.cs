@@ -5,7 +5,7 @@ using Xunit;
 public class PlatformTests : SceneTest {
 	
 	/// <summary>The main camera, and the player as its prefab holds it: beside "Britney" under one parent, with its rope.</summary>
-	internal static GameObject Player(Vector3 at, params Type[] more){
+	internal static new GameObject Player(Vector3 at, params Type[] more){
 		Camera camera = Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera), typeof(TrackingCamera)).camera;
 		camera.tag = "MainCamera";
 		camera.orthographicSize = 8;

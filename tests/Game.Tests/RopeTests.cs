@@ -7,7 +7,7 @@ using Xunit;
 /// </summary>
 public abstract class RopeScene : SceneTest {
 	
-	protected static GameObject Player(Vector3 at, params Type[] extra){
+	protected static new GameObject Player(Vector3 at, params Type[] extra){
 		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
 		Transform root = new GameObject("PlayerRoot").transform;
 		new GameObject("Britney").transform.parent = root;
