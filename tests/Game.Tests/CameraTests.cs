@@ -6,10 +6,9 @@ public class CameraTests : SceneTest {
 	
 	/// <summary>The main camera as the level scene holds it, and the player's board position.</summary>
 	static TrackingCamera Follow(Type type, float playerX, float playerY){
-		GameObject gameObject = Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera), typeof(TrackingCamera));
-		gameObject.tag = "MainCamera";
-		TrackingCamera tracking = gameObject.GetComponent<TrackingCamera>();
-		tracking.focusCamera = gameObject.camera;
+		Camera camera = MainCamera(typeof(TrackingCamera));
+		TrackingCamera tracking = camera.GetComponent<TrackingCamera>();
+		tracking.focusCamera = camera;
 		tracking.cameraType = type;
 		Make("Player", new Vector3(playerX, playerY, 0), typeof(PlayfieldObject));
 		return tracking;

@@ -171,7 +171,7 @@ public class EnemyTests : SceneTest {
 	
 	[Fact]
 	public void Enemies_WalkerWalksTheGroundAndJumpsOnlyAtPlayerAhead(){
-		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
+		MainCamera();
 		GameObject ground = Make("Ground", new Vector3(0, -10, 0), typeof(SphereCollider));
 		ground.layer = LayerMask.NameToLayer("LevelGeometry");
 		ground.GetComponent<SphereCollider>().radius = 9.6f;
@@ -227,7 +227,7 @@ public class EnemyTests : SceneTest {
 	
 	[Fact]
 	public void Enemies_LoveLogHoldsPlayerEightSecondsThenSwingsAwayAndThrowsAgain(){
-		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
+		MainCamera();
 		GameObject player = Player(new Vector3(8, 0, 0));
 		player.GetComponent<PlayfieldObject>().isRopable = true;
 		foreach (string name in new[] { "Stump", "Branch" }){
@@ -257,7 +257,7 @@ public class EnemyTests : SceneTest {
 	
 	[Fact]
 	public void Enemies_LoveLogWhoseFirstThrowRopesThePlayerHoldsIt(){
-		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
+		MainCamera();
 		Player(new Vector3(3, 0, 0)).GetComponent<PlayfieldObject>().isRopable = true;
 		GameObject log = Make("Log", typeof(Rope), typeof(EnemyLoveLog));
 		log.rigidbody.useGravity = false;

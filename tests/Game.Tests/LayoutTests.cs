@@ -93,7 +93,7 @@ public class LayoutTests : SceneTest {
 	
 	[Fact]
 	public void ScreenPositionToWorldPosition_PlacesAtTheViewportPointOfItsAnchorAndFollowsIt(){
-		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
+		MainCamera();
 		Transform player = Make("Player", new Vector3(1, 0, 0)).transform;
 		GameObject ad = Make("AdBanner", new Vector3(1, 2, 0));
 		GUIScreenPositionToWorldPosition place = ad.AddComponent<GUIScreenPositionToWorldPosition>();
@@ -112,7 +112,7 @@ public class LayoutTests : SceneTest {
 	[InlineData(3.4f, 0, 0, false)]
 	[InlineData(0, 5.1f, 0, false)]
 	public void IsOnScreen_ChecksTheMainCamerasViewOnly(float x, float y, float z, bool seen){
-		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
+		MainCamera();
 		Assert.Equal(seen, MiscUtils.IsOnScreen(new Vector3(x, y, z)));
 	}
 	

@@ -84,15 +84,14 @@ public class MessagingTests : SceneTest {
 		// RopeController calls .Length on a target only TargetIndicator writes.
 		Assert.Equal("", BlackBoard.Read<string>("Player", "TargetIndicatorTarget"));
 		// BlackboardTesting (internal) shows the boards in the inspector.
-		System.Type debug = typeof(GameScript).Assembly.GetType("BlackboardTesting");
-		GameObject enemy = Make("Enemy", new Vector3(1, 2, 0), typeof(PlayfieldObject), debug);
+		GameObject enemy = Make("Enemy", new Vector3(1, 2, 0), typeof(PlayfieldObject), typeof(BlackboardTesting));
 		enemy.GetComponent<PlayfieldObject>().isLethal = true;
 		Engine.Step();
 		Assert.Equal(new[] { "Enemy" }, BlackBoard.GetAllBoardsContaining("IsLethal"));
 		Assert.Equal(new Vector2(1, 2), BlackBoard.Read<Vector2>("Enemy", "Position"));
-		object shown = ((System.Array)debug.GetField("Boards").GetValue(enemy.GetComponent(debug))).GetValue(0);
-		Assert.Equal("Enemy", shown.GetType().GetField("name").GetValue(shown));
-		Assert.Contains("IsRopable", (string[])shown.GetType().GetField("fields").GetValue(shown));
+		BlackboardTesting.Board shown = enemy.GetComponent<BlackboardTesting>().Boards[0];
+		Assert.Equal("Enemy", shown.name);
+		Assert.Contains("IsRopable", shown.fields);
 		Object.Destroy(enemy);
 		Engine.Step();
 		Assert.DoesNotContain("Enemy", BlackBoard.GetAllBoardNames());

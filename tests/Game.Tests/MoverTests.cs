@@ -90,10 +90,10 @@ public class MoverTests : SceneTest {
 	[Fact]
 	public void Movers_LinearMoverBouncesOffWhatItHits(){
 		Make("Wall", new Vector3(3, 0, 0), typeof(SphereCollider));
-		Component mover = Make("Drone").AddComponent(typeof(MoveAlongPath).Assembly.GetType("LinearMovement"));
-		mover.GetType().GetField("randomizeDirection").SetValue(mover, false);
-		mover.GetType().GetField("initialDirection").SetValue(mover, Vector3.right);
-		mover.GetType().GetField("speed").SetValue(mover, 2f);
+		LinearMovement mover = Make("Drone").AddComponent<LinearMovement>();
+		mover.randomizeDirection = false;
+		mover.initialDirection = Vector3.right;
+		mover.speed = 2f;
 		Engine.Run(1f);
 		Assert.Equal(2f, mover.transform.position.x, 1);
 		Engine.Run(1f);

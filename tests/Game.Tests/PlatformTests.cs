@@ -6,18 +6,11 @@ public class PlatformTests : SceneTest {
 	
 	/// <summary>The main camera, and the player as its prefab holds it: beside "Britney" under one parent, with its rope.</summary>
 	internal static new GameObject Player(Vector3 at, params Type[] more){
-		Camera camera = Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera), typeof(TrackingCamera)).camera;
-		camera.tag = "MainCamera";
+		Camera camera = MainCamera(typeof(TrackingCamera));
 		camera.orthographicSize = 8;
 		camera.GetComponent<TrackingCamera>().focusCamera = camera;
-		GameObject root = new GameObject("PlayerRoot");
-		new GameObject("Britney").transform.parent = root.transform;
-		GameObject player = Make("Player", at, typeof(SphereCollider), typeof(Rigidbody), typeof(PlayfieldObject), typeof(PlayerStats), typeof(Rope));
+		GameObject player = ScenePlayer(at, typeof(PlayfieldObject), typeof(PlayerStats), typeof(Rope));
 		foreach (Type type in more) player.AddComponent(type);
-		player.transform.parent = root.transform;
-		player.tag = "Player";
-		player.layer = LayerMask.NameToLayer("Playfield");
-		player.rigidbody.constraints = RigidbodyConstraints.FreezePositionZ;
 		PlayerStats stats = player.GetComponent<PlayerStats>();
 		stats.comboScores = new int[] { 50 };
 		stats.scoreFloaterScores = new int[0];
@@ -32,12 +25,6 @@ public class PlatformTests : SceneTest {
 		platform.GetComponent<PlayfieldObject>().isRopable = true;
 		foreach (Type type in types) platform.AddComponent(type);
 		return platform;
-	}
-	
-	/// <summary>Adds a script the game keeps internal, with its inspector values as name/value pairs.</summary>
-	static void Inspect(GameObject go, string type, params object[] pairs){
-		Component c = go.AddComponent(typeof(PlayerStats).Assembly.GetType(type));
-		for (int i = 0; i < pairs.Length; i += 2) c.GetType().GetField((string)pairs[i]).SetValue(c, pairs[i + 1]);
 	}
 	
 	/// <summary>The throw RopeController's touch-to-target sends.</summary>
@@ -121,7 +108,10 @@ public class PlatformTests : SceneTest {
 	public void CrumblingPlatform_CrumblesWhileRopedDropsRopeAndComesBack(){
 		GameObject platform = Plat("Crumb", new Vector3(0, 5, 0));
 		MeshRenderer[] states = { Make("S0", typeof(MeshRenderer)).GetComponent<MeshRenderer>(), Make("S1", typeof(MeshRenderer)).GetComponent<MeshRenderer>() };
-		Inspect(platform, "CrumblingPlatform", "substateRenderers", states, "crumbleTimeStep", 1f, "rebirthTimeout", 2f);
+		CrumblingPlatform crumbling = platform.AddComponent<CrumblingPlatform>();
+		crumbling.substateRenderers = states;
+		crumbling.crumbleTimeStep = 1f;
+		crumbling.rebirthTimeout = 2f;
 		Player(Vector3.zero);
 		Engine.Step();
 		Assert.True(states[0].enabled && !states[1].enabled);
@@ -141,7 +131,9 @@ public class PlatformTests : SceneTest {
 	[Fact]
 	public void FallingPlatform_ShakesFallsAndRespawnsLettingGoOfTheRope(){
 		GameObject platform = Plat("Faller", new Vector3(0, 5, 0));
-		Inspect(platform, "FallingPlatform", "fallDelay", 1f, "respawnY", 0f);
+		FallingPlatform falling = platform.AddComponent<FallingPlatform>();
+		falling.fallDelay = 1f;
+		falling.respawnY = 0f;
 		platform.rigidbody.isKinematic = true;
 		Player(new Vector3(-3, 5, 0));
 		var released = Listen("Player", "RopeDidRelease");
@@ -163,8 +155,7 @@ public class PlatformTests : SceneTest {
 	[InlineData(TouchablePlatform.ManipulationLimitMode.RailVertical, 4, 0, 4)]
 	[InlineData(TouchablePlatform.ManipulationLimitMode.RailHorizontal, -4, -4, 0)]
 	public void TouchablePlatform_DraggedByTouchWithinItsLimits(TouchablePlatform.ManipulationLimitMode mode, float rail, float x, float y){
-		Camera camera = Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).camera;
-		camera.tag = "MainCamera";
+		Camera camera = MainCamera();
 		Make("Input", typeof(DpadProperties), typeof(GeneralInput), typeof(TouchLayerInput));
 		TouchablePlatform touchable = Plat("Slider", Vector3.zero, typeof(TouchablePlatform)).GetComponent<TouchablePlatform>();
 		touchable.limitMode = mode;

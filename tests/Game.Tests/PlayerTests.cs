@@ -8,21 +8,10 @@ public class PlayerTests : SceneTest {
 	/// main camera seeing y -5..5.
 	/// </summary>
 	internal static GameObject MakePlayer(Vector3 at, bool gravity = false){
-		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
-		Transform root = new GameObject("PlayerRoot").transform;
-		new GameObject("Britney").transform.parent = root;
-		GameObject p = new GameObject("Player");
-		p.transform.parent = root;
-		p.transform.position = at;
-		p.layer = LayerMask.NameToLayer("Playfield");
-		p.tag = "Player";
-		p.AddComponent<SphereCollider>();
-		Rigidbody body = p.AddComponent<Rigidbody>();
-		body.constraints = RigidbodyConstraints.FreezePositionZ;
-		body.useGravity = gravity;
-		p.AddComponent<Rope>();
-		p.AddComponent<PlayfieldObject>();
-		PlayerStats s = p.AddComponent<PlayerStats>();
+		MainCamera();
+		GameObject p = ScenePlayer(at, typeof(Rope), typeof(PlayfieldObject), typeof(PlayerStats));
+		p.rigidbody.useGravity = gravity;
+		PlayerStats s = p.GetComponent<PlayerStats>();
 		s.hitPrefab = Engine.Prefab(new GameObject("Hit"));
 		s.scoreFloaterPrefabs = new[] { Engine.Prefab(new GameObject("Floater100")) };
 		s.scoreFloaterScores = new[] { 100 };

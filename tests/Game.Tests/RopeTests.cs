@@ -8,14 +8,9 @@ using Xunit;
 public abstract class RopeScene : SceneTest {
 	
 	protected static new GameObject Player(Vector3 at, params Type[] extra){
-		Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera)).tag = "MainCamera";
-		Transform root = new GameObject("PlayerRoot").transform;
-		new GameObject("Britney").transform.parent = root;
-		GameObject p = Thing("Player", at.x, at.y, false, typeof(Rigidbody), typeof(Rope));
+		MainCamera();
+		GameObject p = ScenePlayer(at, typeof(PlayfieldObject), typeof(Rope));
 		foreach (Type t in extra) p.AddComponent(t);
-		p.tag = "Player";
-		p.rigidbody.constraints = RigidbodyConstraints.FreezePositionZ;
-		p.transform.parent = root;
 		return p;
 	}
 	

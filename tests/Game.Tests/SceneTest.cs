@@ -66,14 +66,51 @@ public abstract class SceneTest : IDisposable {
 	/// The player as its scene holds it, kept still, with the given extra components.
 	/// </summary>
 	protected static GameObject Player(Vector3 at, params Type[] more){
-		GameObject player = Make("Player", at, typeof(SphereCollider), typeof(Rigidbody), typeof(PlayfieldObject));
-		player.tag = "Player";
-		player.layer = LayerMask.NameToLayer("Playfield");
+		GameObject player = PlayerObject(at, typeof(PlayfieldObject));
 		player.rigidbody.isKinematic = true;
 		foreach (Type type in more){
 			player.AddComponent(type);
 		}
 		return player;
+	}
+	
+	/// <summary>
+	/// "Player" tagged so on the playfield layer, with a collider, a body and then the given scripts
+	/// in order (their Start runs in that order).
+	/// </summary>
+	static GameObject PlayerObject(Vector3 at, params Type[] scripts){
+		GameObject player = Make("Player", at, typeof(SphereCollider), typeof(Rigidbody));
+		foreach (Type type in scripts){
+			player.AddComponent(type);
+		}
+		player.tag = "Player";
+		player.layer = LayerMask.NameToLayer("Playfield");
+		return player;
+	}
+	
+	/// <summary>
+	/// The player as the game's scene holds it: beside "Britney" under one parent, moving only in x
+	/// and y, with the given scripts in order. Make the main camera first.
+	/// </summary>
+	protected static GameObject ScenePlayer(Vector3 at, params Type[] scripts){
+		Transform root = new GameObject("PlayerRoot").transform;
+		new GameObject("Britney").transform.parent = root;
+		GameObject player = PlayerObject(at, scripts);
+		player.transform.parent = root;
+		player.rigidbody.constraints = RigidbodyConstraints.FreezePositionZ;
+		return player;
+	}
+	
+	/// <summary>
+	/// The main camera, "FollowCamera" at z -10, with the given components.
+	/// </summary>
+	protected static Camera MainCamera(params Type[] more){
+		GameObject camera = Make("FollowCamera", new Vector3(0, 0, -10), typeof(Camera));
+		foreach (Type type in more){
+			camera.AddComponent(type);
+		}
+		camera.tag = "MainCamera";
+		return camera.camera;
 	}
 	
 	/// <summary>

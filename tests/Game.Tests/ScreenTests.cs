@@ -119,7 +119,7 @@ public class ScreenTests : SceneTest {
 	[InlineData(RuntimePlatform.IPhonePlayer, true)]
 	public void DisableOnAndroid_HidesOnlyOnAndroid(RuntimePlatform platform, bool shown){
 		Application.platform = platform;
-		GameObject button = Make("RateButton", System.Type.GetType("GUIDisableOnAndroid, Game"));
+		GameObject button = Make("RateButton", typeof(GUIDisableOnAndroid));
 		Engine.Step();
 		Assert.Equal(shown, button.active);
 	}

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Xunit;
 
@@ -13,24 +12,17 @@ public class ShopTests : SceneTest {
 		Make("Input", typeof(DpadProperties)).GetComponent<DpadProperties>().dpadControlScheme = DpadProperties.DpadControlScheme.None;
 		GameObject.Find("Input").AddComponent<GeneralInput>();
 		Make("CoinRenderer", typeof(GUICoinIndicator));
-		Type type = typeof(PlayerStats).Assembly.GetType("CheckpointShopController");
-		Type entryType = type.GetNestedType("ShopSellableEntry");
-		GameObject shop = Make("CheckpointShop", type);
-		object entry = Activator.CreateInstance(entryType);
-		Array entries = Array.CreateInstance(entryType, 1);
-		entries.SetValue(entry, 0);
-		Set(entry, "itemText", "Magnet", "rarity", rarity, "basePrice", price, "collectionPrefab", Prefab("MagnetBonus"));
+		CheckpointShopController controller = Make("CheckpointShop").AddComponent<CheckpointShopController>();
+		CheckpointShopController.ShopSellableEntry entry = new CheckpointShopController.ShopSellableEntry { itemText = "Magnet", rarity = rarity, basePrice = price, collectionPrefab = Prefab("MagnetBonus") };
 		GUIText item = Make("Item", new Vector3(0.1f, 0.5f, 0), typeof(GUIText)).GetComponent<GUIText>();
 		GUIText cost = Make("Price", new Vector3(0.5f, 0.5f, 0), typeof(GUIText)).GetComponent<GUIText>();
-		item.transform.parent = cost.transform.parent = shop.transform;
-		Set(shop.GetComponent(type), "shopSellableItems", entries, "itemTexts", new[] { item }, "priceTexts", new[] { cost });
+		item.transform.parent = cost.transform.parent = controller.transform;
+		controller.shopSellableItems = new[] { entry };
+		controller.itemTexts = new[] { item };
+		controller.priceTexts = new[] { cost };
 		Engine.Step();
 		for (int i = 0; i < 5; i++) Dispatcher.SendMessage("Player", "DidCollect", "Coin_" + i, "", "Coin");
-		return shop;
-	}
-	
-	static void Set(object target, params object[] pairs){
-		for (int i = 0; i < pairs.Length; i += 2) target.GetType().GetField((string)pairs[i]).SetValue(target, pairs[i + 1]);
+		return controller.gameObject;
 	}
 	
 	static void Tap(float x, float y){

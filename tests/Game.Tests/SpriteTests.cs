@@ -188,7 +188,7 @@ public class SpriteTests : SceneTest {
 	public void ParticleUVToColor_WritesEachParticlesAtlasCellIntoItsColour(){
 		GameObject sparks = Make("Sparks", typeof(ParticleEmitter), typeof(ParticleRenderer));
 		sparks.renderer.sharedMaterial = new Material { mainTextureScale = new Vector2(0.25f, 0.5f) };
-		sparks.AddComponent(typeof(GameScript).Assembly.GetType("ParticleUVToColor"));
+		sparks.AddComponent<ParticleUVToColor>();
 		ParticleEmitter emitter = sparks.GetComponent<ParticleEmitter>();
 		emitter.emit = false;
 		emitter.Emit(6);
