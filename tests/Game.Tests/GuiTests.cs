@@ -3,12 +3,6 @@ using Xunit;
 
 public class GuiTests : SceneTest {
 	
-	// A GUI scene: the GUI camera, GUIInput reading through it and SwipeInput beside it.
-	static void GuiScene(){
-		GameObject camera = Make("GUICamera", new Vector3(0, 0, -10), typeof(Camera));
-		Make("GUIInput", typeof(GUIInput), typeof(SwipeInput)).GetComponent<GUIInput>().camera = camera.camera;
-	}
-	
 	// A button at the screen's centre with its collider on the "GUI" layer, built inactive so its
 	// inspector values are in place before it wakes.
 	static T Button<T>(string name, System.Action<T> inspector = null) where T : GUIButton {
@@ -38,7 +32,7 @@ public class GuiTests : SceneTest {
 	[InlineData(20, 1)]
 	[InlineData(-35, 0)]
 	public void Buttons_TapFiresActionAndSwipeOver30PixelsCancelsIt(float dx, int fired){
-		GuiScene();
+		GuiInput(typeof(SwipeInput));
 		Button<GUIRestartLevelButton>("RestartButton");
 		var restart = Listen("Game", "RestartLevel");
 		Engine.Step();
@@ -48,7 +42,7 @@ public class GuiTests : SceneTest {
 	
 	[Fact]
 	public void ToggleButton_ShowsStoredStateAndSendsTheNewOne(){
-		GuiScene();
+		GuiInput(typeof(SwipeInput));
 		Transform on = Make("On").transform, off = Make("Off").transform;
 		BlackBoard.Write("Settings", "MusicOn", true);
 		Button<GUIToggleButton>("MusicToggle", b => {
@@ -66,7 +60,7 @@ public class GuiTests : SceneTest {
 	
 	[Fact]
 	public void PauseButton_AlternatesPauseAndReturnToGame(){
-		GuiScene();
+		GuiInput(typeof(SwipeInput));
 		Button<GUIPauseButton>("PauseButton");
 		var pause = Listen("Game", "Pause");
 		var resume = Listen("Game", "ReturnToGame");
@@ -81,7 +75,7 @@ public class GuiTests : SceneTest {
 	
 	[Fact]
 	public void GUIInput_IgnoresTouchesUntilTheAwaitedMessage(){
-		GuiScene();
+		GuiInput(typeof(SwipeInput));
 		Button<GUISendMessageButton>("PlayButton", b => { b.domain = "UI"; b.message = "ShowScreen"; b.stringArgument = "LevelSelect"; });
 		var show = Listen("UI", "ShowScreen");
 		Engine.Step();
@@ -96,7 +90,7 @@ public class GuiTests : SceneTest {
 	[Fact]
 	public void GUIInput_PhoneTouchesPressButtons(){
 		Application.platform = RuntimePlatform.Android;
-		GuiScene();
+		GuiInput(typeof(SwipeInput));
 		Button<GUINextLevelButton>("NextButton");
 		var next = Listen("Game", "LoadNextLevel");
 		Engine.Step();

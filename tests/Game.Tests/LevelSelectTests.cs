@@ -5,8 +5,7 @@ public class LevelSelectTests : SceneTest {
 	
 	// The level select: GUI camera, GUIInput with SwipeInput, and the "Worlds" strip of three pages.
 	static Transform Worlds(){
-		GameObject camera = Make("GUICamera", new Vector3(0, 0, -10), typeof(Camera));
-		Make("GUIInput", typeof(GUIInput), typeof(SwipeInput)).GetComponent<GUIInput>().camera = camera.camera;
+		GuiInput(typeof(SwipeInput));
 		Transform worlds = Make("Worlds", typeof(GUISwipeScreen)).transform;
 		for (int i = 0; i < 3; i++){
 			Make("Position_" + i).transform.parent = worlds;

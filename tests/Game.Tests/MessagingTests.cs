@@ -16,8 +16,7 @@ public class MessagingTests : SceneTest {
 	[Fact]
 	public void Messaging_PausedButtonFiresByTimerWaitsForInputAndFollowsItsEnabledState(){
 		Time.timeScale = 0;
-		GameObject camera = Make("GUICamera", new Vector3(0, 0, -10), typeof(Camera));
-		Make("GUIInput", typeof(GUIInput)).GetComponent<GUIInput>().camera = camera.camera;
+		GuiInput();
 		GameObject button = Make("ResumeButton", typeof(SphereCollider), typeof(GUISendMessageButton));
 		button.layer = LayerMask.NameToLayer("GUI");
 		GUISendMessageButton script = button.GetComponent<GUISendMessageButton>();

@@ -114,6 +114,18 @@ public abstract class SceneTest : IDisposable {
 	}
 	
 	/// <summary>
+	/// The GUI camera and GUIInput reading touches through it, with the given input scripts beside it.
+	/// </summary>
+	protected static void GuiInput(params Type[] more){
+		GameObject camera = Make("GUICamera", new Vector3(0, 0, -10), typeof(Camera));
+		GameObject input = Make("GUIInput", typeof(GUIInput));
+		input.GetComponent<GUIInput>().camera = camera.camera;
+		foreach (Type type in more){
+			input.AddComponent(type);
+		}
+	}
+	
+	/// <summary>
 	/// A prefab (an asset: no callbacks until instantiated) with the given components.
 	/// </summary>
 	protected static GameObject Prefab(string name, params Type[] components){

@@ -30,8 +30,7 @@ public class SoundTests : SceneTest {
 		AudioSource musicSource = music.GetComponent<AudioSource>();
 		musicSource.loop = true;
 		AudioSource[] effects = Effects(3);
-		GameObject camera = Make("GUICamera", new Vector3(0, 0, -10), typeof(Camera));
-		Make("GUIInput", typeof(GUIInput)).GetComponent<GUIInput>().camera = camera.camera;
+		GuiInput();
 		GameObject button = Make("PlayButton");
 		button.layer = LayerMask.NameToLayer("GUI");
 		button.AddComponent<SphereCollider>().radius = 1;
