@@ -33,6 +33,7 @@ public class Attractor : PlayfieldComponent
     private Hashtable attractorHash;
     private List<string> attractorList;
     private bool isRecovering;
+    private Vector3 announcedPosition;
     #endregion
 
     #region Structs
@@ -127,6 +128,7 @@ public class Attractor : PlayfieldComponent
     void SendUpdateMessage(string domain, string msg_name)
     {
         // The argument order here must match the reads in the AttractorState constructor.
+        announcedPosition = ourTransform.position;
         SendMessage(domain, msg_name, name, (int)polarity, attractionRange, attractionStrength, ourTransform.position);
     }
 
@@ -142,6 +144,10 @@ public class Attractor : PlayfieldComponent
         if (state.name == name)
             return;
 
+        // one that wakes up after us has not heard our state yet
+        if (sub.message == "AttractorDidWakeUp")
+            SendUpdateMessage("Level", "AttractorChanged");
+
         // States that arrive out of range are not stored, and stored states are never removed
         // here; Update rechecks the range before applying any force.
         if (InRangeOfAttractor(state))
@@ -155,6 +161,10 @@ public class Attractor : PlayfieldComponent
 
     void Update()
     {
+        // moved by something other than attraction (what it sits on, a mover)
+        if (ourTransform.position != announcedPosition)
+            SendUpdateMessage("Level", "AttractorChanged");
+
         if (isRecovering)
             return;
 

@@ -113,6 +113,8 @@ public class BalloonEnemy : PlayfieldComponent
 				}
 			}
 			
+			// Ropable again, as before StartTransformPulse; SetLethality writes the flags.
+			ourObject.isRopable = true;
 			this.SendMessage(name, "SetLethality", true);
 			break;
 		case BalloonEnemyState.Transforming:

@@ -113,7 +113,7 @@ class FallingPlatform : PlayfieldComponent
     void Update()
     {
         
-        // Once falling, it only checks for respawn. The fall timer runs whether or not a rope hit
+        // Once falling, it only checks for respawn. The fall timer runs only while a rope is on
         // it.
         if (ourRigidbody.useGravity)
         {
@@ -124,7 +124,8 @@ class FallingPlatform : PlayfieldComponent
             return;
         }
 
-        fallTimer -= Time.deltaTime;
+        if (isHit)
+            fallTimer -= Time.deltaTime;
         if (fallTimer < 0)
         {
             StartFall();

@@ -45,11 +45,14 @@ public class MoveTowardsPlayerForce : PlayfieldComponent
     }
 
     /// <summary>
-    /// The force grows with distance: speed times the offset to the player. The recovery flag is
-    /// set but never read here, so force is applied during recovery too.
+    /// The force grows with distance: speed times the offset to the player. None is applied while
+    /// recovering.
     /// </summary>
     void Update()
     {
+        if (isRecovering)
+            return;
+
         Vector3 playerPosition = BlackBoard.Read<Vector3>("Player", "Position");
         // Needs a Rigidbody on this object.
         rigidbody.AddForce((playerPosition - ourTransform.position) * speed);

@@ -12,7 +12,7 @@ public class ThrowRopeToNearest : PlayfieldComponent
 	}
 
 	/// <summary>
-	/// Scans every ropable board each frame and rethrows to the nearest; there is no range limit.
+	/// Scans every board that is ropable each frame and rethrows to the nearest; there is no range limit.
 	/// </summary>
 	void Update ()
 	{
@@ -24,9 +24,9 @@ public class ThrowRopeToNearest : PlayfieldComponent
 
 		foreach(string current in ropables)
 		{
-			if (current == name)
+			if (current == name || !BlackBoard.Read<bool> (current, "IsRopable"))
 			{
-				continue; // ignore attempts to rope itself
+				continue; // ignore attempts to rope itself or what is not ropable
 			}
 
 			// find the nearest object

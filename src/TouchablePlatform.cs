@@ -53,8 +53,7 @@ public class TouchablePlatform : PlayfieldComponent {
   }
 
   void RopeHit (Subscription sub) {
-    string objName = sub.data[0].Read<string>();    
-    this.SendMessage(objName, "FollowTarget", name);
+    this.SendMessage("Rope", "FollowTarget", name);
   }
   
   void DragStart(Subscription sub) {

@@ -50,7 +50,23 @@ public class AggroTests : SceneTest {
 		var changes = Listen("Level", "AttractorChanged");
 		Engine.Run(1f);
 		Assert.Equal(x + moved, mine.transform.position.x, 1);
-		Assert.Equal(moved != 0, changes.Count > 0);
+		Assert.Equal(moved != 0, changes.Exists(c => c[4].Read<Vector3>().x != x));
 		Assert.Equal(Vector3.zero, ball.transform.position);
+	}
+	
+	[Fact]
+	public void Attractor_OneWokenLaterHearsTheOthersAndFollowsWhereTheyAreMoved(){
+		Attractor ball = Player(Vector3.zero, typeof(Attractor)).GetComponent<Attractor>();
+		ball.attractionRange = 20f;
+		ball.attractionStrength = 50f;
+		Engine.Step();
+		Attractor moth = Make("Moth", new Vector3(5, 0, 0), typeof(Attractor)).GetComponent<Attractor>();
+		moth.polarity = Attractor.Polarity.Negative;
+		moth.isMovableByAttractionForce = true;
+		Engine.Run(0.5f);
+		Assert.True(moth.transform.position.x < 4.5f);
+		ball.transform.position = new Vector3(0, -8, 0);
+		Engine.Run(1f);
+		Assert.True(moth.transform.position.y < -0.2f);
 	}
 }

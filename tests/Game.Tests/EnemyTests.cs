@@ -48,6 +48,7 @@ public class EnemyTests : SceneTest {
 		Assert.True(BlackBoard.Read<bool>("Balloon", "IsLethal"));
 		Assert.True(mover.enabled);
 		Assert.True(Vector3.Distance(balloon.transform.position, reward) < 0.5f);
+		Assert.True(BlackBoard.Read<bool>("Balloon", "IsRopable"));
 	}
 	
 	// The mended fault: StartRecovery's timer now ends the recovery (EnemyDidRecover) after recoveryTime.

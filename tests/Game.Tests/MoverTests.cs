@@ -78,8 +78,12 @@ public class MoverTests : SceneTest {
 		AssertNear(new Vector3(4 - 3f / 60, 0, 0), chaser.position);
 		Assert.True(pusher.velocity.x > 5f);
 		Dispatcher.SendMessage("Chaser", "EnemyDidStartRecovery", 2f);
+		Dispatcher.SendMessage("Pusher", "EnemyDidStartRecovery", 2f);
+		Engine.Step(); // the force added last frame still lands
+		Vector3 pushed = pusher.velocity;
 		Engine.Run(1f);
 		AssertNear(new Vector3(4 - 3f / 60, 0, 0), chaser.position);
+		Assert.Equal(pushed, pusher.velocity);
 		Dispatcher.SendMessage("Chaser", "EnemyDidRecover");
 		Engine.Run(0.5f);
 		AssertNear(new Vector3(3.5f - 3f / 60, 0, 0), chaser.position);

@@ -137,15 +137,28 @@ public class PlatformTests : SceneTest {
 		platform.rigidbody.isKinematic = true;
 		Player(new Vector3(-3, 5, 0));
 		var released = Listen("Player", "RopeDidRelease");
-		Engine.Step(30);
+		Engine.Step(90);
 		Assert.InRange(platform.transform.position.x, -0.25f, 0.25f);
 		Assert.True(platform.rigidbody.isKinematic);
 		Throw(platform.transform.position);
-		Engine.Run(0.6f);
+		Engine.Run(0.9f);
+		Assert.True(platform.rigidbody.isKinematic);
+		Engine.Run(0.2f);
 		Assert.True(platform.transform.position.y < 5 && !platform.rigidbody.isKinematic);
 		while (released.Count == 0 && Time.time < 5) Engine.Step();
 		Assert.Equal(new Vector3(0, 5, 0), platform.transform.position);
 		Assert.True(platform.rigidbody.isKinematic);
+	}
+	
+	[Fact]
+	public void TouchablePlatform_RopedThenDiedLetsGoOfTheRope(){
+		Player(Vector3.zero, typeof(RopeFollowTarget));
+		Plat("Slider", new Vector3(0, 5, 0), typeof(TouchablePlatform)).rigidbody.isKinematic = true;
+		Engine.Step();
+		Throw(new Vector3(0, 5, 0));
+		Assert.True(BlackBoard.Read<bool>("Player", "IsRopeConnected"));
+		Dispatcher.SendMessage("Slider", "Died");
+		Assert.False(BlackBoard.Read<bool>("Player", "IsRopeConnected"));
 	}
 	
 	[Theory]

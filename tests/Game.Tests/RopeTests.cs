@@ -158,6 +158,7 @@ public class RopeTests : RopeScene {
 	[InlineData(typeof(ThrowRopeToNearestFromSelection), "B")]
 	public void Rope_ThrowerPartsConnectToTheirTarget(Type part, string target){
 		Thing("A", 3, 0, true); Thing("B", 0, 7, true); Thing("C", -13, 0, true);
+		Thing("Coin", 1, -1, false); // nearer than A, but not ropable
 		Component thrower = Player(Vector3.zero).AddComponent(part);
 		if (thrower is ThrowRopeToTarget) ((ThrowRopeToTarget)thrower).target = "C";
 		ThrowRopeToNearestFromSelection selection = thrower as ThrowRopeToNearestFromSelection;
