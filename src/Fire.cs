@@ -24,7 +24,7 @@ public class Fire : GameScript
 
 	private void KillParticles()
 	{
-		
+		this.fireEmitter.ClearParticles();
 	}
 
     private void FireStart()

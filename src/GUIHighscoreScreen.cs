@@ -71,6 +71,7 @@ public class GUIHighscoreScreen : GameScript {
 	
 	void EnableEmitter()
 	{
+		particleEmitter.SetActiveRecursively(true);
 	}
 
 	

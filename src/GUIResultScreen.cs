@@ -44,10 +44,9 @@ public class GUIResultScreen : GameScript
     void Update()
     {
 		// Rate is chosen so the rollup takes about scoreRollupTime seconds, e.g. 3000 over 3 s
-		// gives 1000 per second. Truncation to int means tiny scores or short frames can add 0 per
-		// frame.
+		// gives 1000 per second. At least one point is added a frame, so small scores roll up too.
 		scorePerSecond = (int)(targetScore / scoreRollupTime);
-        currentDisplayedScore += (int)(scorePerSecond * Time.deltaTime);
+        currentDisplayedScore += Mathf.Max(1, (int)(scorePerSecond * Time.deltaTime));
         currentDisplayedScore = Mathf.Min(currentDisplayedScore, targetScore);
         scoreText.text = currentDisplayedScore.ToString();
         if (currentDisplayedScore > currentDisplayedHighscore)

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Shop button whose press does nothing yet.
+/// Shop button that buys purchaseTargetPrefab for price coins.
 /// </summary>
 public class GUIShopBuyItemButton : GUIButton
 {
@@ -15,6 +15,10 @@ public class GUIShopBuyItemButton : GUIButton
 
     public override void OnButton()
     {
-        
+        // The checkpoint shop's rule: the price must be strictly below the player's coins.
+        if (price < BlackBoard.Read<int>("Player", "Coins"))
+        {
+            SendMessage("Player", "DidBuyItem", price, CheckpointShopController.ShopPurchaseType.BasicItem, purchaseTargetPrefab.name);
+        }
     }
 }

@@ -84,6 +84,7 @@ public class TalkingHeadControl : GameScript {
     }
 
     private void RunDialogueByName(Subscription subscription) {
+        RunDialogueByName(subscription.data[0].Read<string>());
     }    
 
     private void DynamicDialogue(Subscription subscription) {
@@ -129,6 +130,9 @@ public class TalkingHeadControl : GameScript {
 
             // Dialogue is not running
             dialogueIsRunning = false;
+
+            // Run the next queued dialogue
+            if (dialogueQueue.Count > 0) SendMessage(dialogueQueue.Dequeue(), "Run");
         }
     }
 
@@ -142,8 +146,7 @@ public class TalkingHeadControl : GameScript {
 
             // Add to queue
             dialogueQueue.Enqueue(dialogName);
-            // Queues the request and closes the current dialogue. Nothing in this class dequeues
-            // it.
+            // Queues the request and closes the current dialogue; DialogueDidFinish then runs it.
             SendMessage(currentlyRunningDialogueName, "Deactivate");
 
         } else {
@@ -204,6 +207,10 @@ public class TalkingHeadControl : GameScript {
     }
 
     private void RunDialogueByName( string name ) {
+
+        // An unknown name finds no entry and runs nothing
+        TalkingHeadControlEntry entry = (TalkingHeadControlEntry)talkingHeadControlMapByName[name];
+        if (entry != null) RunOrQueueDialogue(entry);
     }
 
     #region Playmaker Receiving Method

@@ -59,7 +59,7 @@ public class TalkingHeadDialog : GameScript
 
     /// <summary>
     /// One line of dialogue. Both delays are in seconds, and a delay timer starts only when its
-    /// value is above 0.
+    /// value is above 0; an unskipable delay takes the place of the skipable one.
     /// </summary>
     [Serializable]
     public class Entry
@@ -351,6 +351,27 @@ public class TalkingHeadDialog : GameScript
 
     private void InputReceived()
     {
+        this.isWaitingForInput = false;
+
+        if (this.entry.isClearedWhenFinished == true)
+        {
+            this.Clear();
+        }
+
+        if (this.entry.messageEvent == MessageEvent.OnInput)
+        {
+            this.entry.SendMessage();
+        }
+
+        // Update types the next entry; after the last one the dialog is finished.
+        if (this.currentEntry + 1 < this.entries.Count)
+        {
+            this.canStartTyping = true;
+        }
+        else
+        {
+            this.DialogFinished();
+        }
     }
 
     public void TypingFinished()
@@ -373,7 +394,7 @@ public class TalkingHeadDialog : GameScript
             this.Clear();
         }
 
-        if (this.entry.skipableDelay > 0)
+        if (this.entry.skipableDelay > 0 && this.entry.unskipableDelay <= 0)
         {
             this.skipableDelayTimer = Timer.Add(this.entry.skipableDelay, this.SkipableDelayTimerFinished);
         }
@@ -626,7 +647,8 @@ public class TalkingHeadDialog : GameScript
         this.transform.position = pos;
         iTween.MoveTo(this.gameObject, iTween.Hash("x", 0, "easetype", "bounce", "Time", 0.5f, "ignoretimescale", true));
 
-        isActive = true;
+        // The backing field, so the entry already started is not rewound.
+        __isActive = true;
 
         // activated model early if next entry does not interrupt this one
         if (this.entries.Count > 1)

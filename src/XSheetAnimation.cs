@@ -44,6 +44,8 @@ public class XSheetAnimationFrame
 
             shortcutStart = int.Parse(shortcutFrames[0]);
             shortcutEnd = int.Parse(shortcutFrames[1]);
+            // The frame number is the range's start.
+            parts[0] = shortcutFrames[0];
         }
         else
         {

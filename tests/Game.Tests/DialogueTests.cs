@@ -57,14 +57,80 @@ public class DialogueTests : SceneTest {
 		Assert.Equal(0f, bar.position.y, 3);
 		Assert.Empty(finished);
 		
-		Input.SetMouseButton(0, true);
-		Engine.Step();
-		Input.SetMouseButton(0, false);
-		Engine.Step();
+		Click();
 		Assert.Equal("Dialog_0", finished[0][0].Read<string>());
 		Assert.Equal("", Top(dialog));
 		Engine.Run(0.7f);
 		Assert.Equal(3f, bar.position.y, 3);
+	}
+	
+	static void Click(){
+		Input.SetMouseButton(0, true);
+		Engine.Step();
+		Input.SetMouseButton(0, false);
+		Engine.Step();
+	}
+	
+	[Fact]
+	public void Dialogues_ClickEndsAWaitingLineThenTheNextIsTypedAndTheLastFinishes(){
+		Heads();
+		TalkingHeadDialog dialog = Dialog("Dialog_1", "Hi!");
+		dialog.entries[0].isWaitingForInput = true;
+		dialog.entries[0].skipableDelay = 0f;
+		dialog.entries[0].messageEvent = TalkingHeadDialog.MessageEvent.OnInput;
+		dialog.entries[0].domain = "Tutorial";
+		dialog.entries[0].message = "DidRead";
+		dialog.entries.Add(new TalkingHeadDialog.Entry { typingSpeed = 0.05f, isWaitingForInput = true, dialog = "Go" });
+		var finished = Listen("DialogueControl", "DialogueDidFinish");
+		var read = Listen("Tutorial", "DidRead");
+		Engine.Step();
+		Dispatcher.SendMessage("Dialog_1", "Activate");
+		Engine.Run(0.6f);
+		Assert.Equal("Hi!", Top(dialog));
+		Assert.Empty(read);
+		Click();
+		Assert.Single(read);
+		Assert.Equal("", Top(dialog));
+		Engine.Run(0.6f);
+		Assert.Equal("Go", Top(dialog));
+		Assert.Empty(finished);
+		Click();
+		Assert.Single(finished);
+	}
+	
+	[Fact]
+	public void Dialogues_ByNameRunsTheMappedLineAndATutorialLineStaysForItsUnskipableDelay(){
+		BlackBoard.Write("Game", "TutorialLevel", true);
+		TalkingHeadDialog dynamic = Heads(new TalkingHeadControl.TalkingHeadControlEntry { dialogueName = "tip", domain = "Game", message = "Tip",
+			talker = TalkingHeadDialog.Name.britney, showDuringTutorial = true, dialogue = "Swing!" }).GetComponentInChildren<TalkingHeadDialog>();
+		var started = Listen("DialogueControl", "DialogueDidStart");
+		var finished = Listen("DialogueControl", "DialogueDidFinish");
+		Engine.Step();
+		Dispatcher.SendMessage("DialogueControl", "RunDialogueByName", "nothing");
+		Assert.Empty(started);
+		Dispatcher.SendMessage("DialogueControl", "RunDialogueByName", "tip");
+		Assert.Single(started);
+		Engine.Run(6f);
+		Click();
+		Assert.Equal("Swing!", Top(dynamic));
+		Assert.Empty(finished);
+		Engine.Run(6f);
+		Assert.Single(finished);
+	}
+	
+	[Fact]
+	public void Dialogues_OneRequestedWhileAnotherShowsRunsWhenThatOneFinishes(){
+		Heads();
+		Dialog("Dialog_0", "Hi!");
+		TalkingHeadDialog second = Dialog("Dialog_1", "Bye!");
+		var started = Listen("DialogueControl", "DialogueDidStart");
+		Engine.Step();
+		Dispatcher.SendMessage("Dialog_0", "Activate");
+		Engine.Run(0.6f);
+		Dispatcher.SendMessage("Dialog_1", "Activate");
+		Assert.Equal("Dialog_1", started[1][0].Read<string>());
+		Engine.Run(0.6f);
+		Assert.Equal("Bye!", Top(second));
 	}
 	
 	[Theory]

@@ -58,6 +58,20 @@ public class GuiTests : SceneTest {
 		Assert.True(off.gameObject.active && !on.gameObject.active);
 	}
 	
+	[Theory]
+	[InlineData(4, 1)]
+	[InlineData(5, 5)]
+	public void ShopBuyItemButton_BuysBelowThePlayersCoinsWhichTheCounterTakesOff(int price, int left){
+		GuiInput(typeof(SwipeInput));
+		Make("CoinRenderer", typeof(GUICoinIndicator));
+		Button<GUIShopBuyItemButton>("BuyMagnet", b => { b.price = price; b.purchaseTargetPrefab = Prefab("MagnetBonus"); });
+		var coins = Listen("CoinRenderer", "NumberValueDidChange");
+		Engine.Step(2); // the counter shows its 0 a frame after Start
+		for (int i = 0; i < 5; i++) Dispatcher.SendMessage("Player", "DidCollect", "Coin_" + i, "", "Coin");
+		Press();
+		Assert.Equal(left, coins[coins.Count - 1][0].Read<int>());
+	}
+	
 	[Fact]
 	public void PauseButton_AlternatesPauseAndReturnToGame(){
 		GuiInput(typeof(SwipeInput));

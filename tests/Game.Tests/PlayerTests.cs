@@ -41,7 +41,8 @@ public class PlayerTests : SceneTest {
 		GameObject enemy = Hook("Enemy", new Vector3(10, 0, 0), true);
 		enemy.collider.isTrigger = true;
 		GameObject fire = Make("Fire", typeof(ParticleEmitter), typeof(Fire));
-		fire.GetComponent<Fire>().fireEmitter = fire.GetComponent<ParticleEmitter>();
+		ParticleEmitter flames = fire.GetComponent<Fire>().fireEmitter = fire.GetComponent<ParticleEmitter>();
+		flames.emit = false;
 		var spawned = Listen("Player", "PlayerDidSpawn");
 		var fires = Listen("Fire", "EmitDidStart");
 		var died = Listen("Player", "PlayerDidDie");
@@ -57,6 +58,7 @@ public class PlayerTests : SceneTest {
 		Engine.Run(2.5f);
 		Assert.True(p.transform.position.y < -5f);
 		Assert.Single(fires);
+		Assert.Equal(0, flames.particleCount);
 		Assert.NotEmpty(died);
 		Assert.Equal("RestartLevel", screen[0][0].Read<string>());
 	}

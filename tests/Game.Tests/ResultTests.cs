@@ -67,12 +67,13 @@ public class ResultTests : SceneTest {
 	public void Results_LowerScoreKeepsHighScoreAndLastLevelHidesNextButton(RuntimePlatform platform, int chapter, bool next){
 		Application.platform = platform;
 		PlayerPrefs.SetInt("Ch-" + chapter + "-Lv-16-HighScore", 900);
-		GUIResultScreen r = Screen(chapter, 16, 500);
+		GUIResultScreen r = Screen(chapter, 16, 150);
 		Engine.Step();
 		Dispatcher.SendMessage("GUI", "RefreshState");
 		Assert.Equal(900, PlayerPrefs.GetInt("Ch-" + chapter + "-Lv-16-HighScore"));
 		Assert.Equal(next, r.transform.Find("GUIAnchor_NextLevel/Next").gameObject.active);
-		Engine.Run(1f);
+		Engine.Run(3f);
+		Assert.Equal("150", r.scoreText.text); // at least a point a frame, though 150 / 3 s is under one
 		Assert.Equal("900", r.highscoreText.text);
 		Assert.Equal(0, BlackBoard.Read<int>("Game", "NumberOfRewards"));
 	}
@@ -81,7 +82,9 @@ public class ResultTests : SceneTest {
 	public void Tally_ScoreDrainsIntoCoinsFourAtATimeAndClickJumpsToTheEnd(){
 		BlackBoard.Write("Player", "Score", 10000);
 		BlackBoard.Write("Player", "Coins", 5);
-		Make("Highscore", typeof(GUIHighscoreScreen));
+		GameObject confetti = new GameObject("Confetti");
+		confetti.active = false;
+		Make("Highscore", typeof(GUIHighscoreScreen)).GetComponent<GUIHighscoreScreen>().particleEmitter = confetti;
 		var score = Listen("Score", "NumberValueDidChange");
 		var coins = Listen("Coins", "NumberValueDidChange");
 		var total = Listen("Total", "NumberValueDidChange");
@@ -94,5 +97,6 @@ public class ResultTests : SceneTest {
 		Assert.Equal(new[] { 10000, 6000, 0, 0 }, Values(score));
 		Assert.Equal(new[] { 0, 4, 12, 12, 0 }, Values(coins));
 		Assert.Equal(new[] { 5, 17 }, Values(total));
+		Assert.True(confetti.active);
 	}
 }

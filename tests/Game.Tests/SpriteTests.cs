@@ -113,7 +113,7 @@ public class SpriteTests : SceneTest {
 		Mesh mesh = body.GetComponent<MeshFilter>().sharedMesh = Cell();
 		XSheetAnimation sheet = pig.AddComponent<XSheetAnimation>();
 		sheet.partNames = new[] { "Body" };
-		XSheetAnimationFrame[] rows = { new XSheetAnimationFrame("f0 0 1"), new XSheetAnimationFrame("f1\t4-6  5"), new XSheetAnimationFrame("f2 8 x") };
+		XSheetAnimationFrame[] rows = { new XSheetAnimationFrame("f0 0 1"), new XSheetAnimationFrame("f1\t4-6  5"), new XSheetAnimationFrame("f2-3 8 x") };
 		sheet.xSheetAnimations = new[] { new XSheetAnimationClip("run", 30, WrapMode.Once, rows) };
 		AnimationState state = pig.animation["xsheet"];
 		Engine.Step();
