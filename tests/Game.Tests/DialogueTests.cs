@@ -64,13 +64,6 @@ public class DialogueTests : SceneTest {
 		Assert.Equal(3f, bar.position.y, 3);
 	}
 	
-	static void Click(){
-		Input.SetMouseButton(0, true);
-		Engine.Step();
-		Input.SetMouseButton(0, false);
-		Engine.Step();
-	}
-	
 	[Fact]
 	public void Dialogues_ClickEndsAWaitingLineThenTheNextIsTypedAndTheLastFinishes(){
 		Heads();

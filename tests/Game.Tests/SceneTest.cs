@@ -46,6 +46,16 @@ public abstract class SceneTest : IDisposable {
 	}
 	
 	/// <summary>
+	/// A mouse press and release where the mouse is, a frame each.
+	/// </summary>
+	protected static void Click(){
+		Input.SetMouseButton(0, true);
+		Engine.Step();
+		Input.SetMouseButton(0, false);
+		Engine.Step();
+	}
+	
+	/// <summary>
 	/// A scene object with the given components added in order, optionally under a parent.
 	/// </summary>
 	protected static GameObject Make(string name, params Type[] components){

@@ -27,10 +27,7 @@ public class ShopTests : SceneTest {
 	
 	static void Tap(float x, float y){
 		Input.SetMousePosition(new Vector3(x, y, 0));
-		Input.SetMouseButton(0, true);
-		Engine.Step();
-		Input.SetMouseButton(0, false);
-		Engine.Step();
+		Click();
 	}
 	
 	[Fact]
