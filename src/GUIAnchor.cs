@@ -257,9 +257,15 @@ public class GUIAnchor : MonoBehaviour
 		{
 			offset.y = CalculateAnchorPosition(anchorY).y;
 		}
-		// The result is always written to the world position, even when useLocalPosition supplied
-		// the starting offset.
-		transform.position = offset;
+		// The result goes back to the same position the starting offset was read from.
+		if(useLocalPosition)
+		{
+			transform.localPosition = offset;
+		}
+		else
+		{
+			transform.position = offset;
+		}
 	}
 
 	Vector3 CalculateAnchorPosition(Anchor anchor)

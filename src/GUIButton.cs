@@ -79,6 +79,9 @@ public class GUIButton : GameScript {
 	
 	void Unselect()
 	{
+		if(!selected)
+			return;
+
 		if(touchSubscription != null) {
 			touchSubscription.UnSubscribe();
 		}

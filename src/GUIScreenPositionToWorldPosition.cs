@@ -16,10 +16,10 @@ public class GUIScreenPositionToWorldPosition : MonoBehaviour
 
     private void Start()
     {
-        // Keeps the start offset to the anchor and then places the object at the viewport position
-        // of that point.
+        // Keeps the start offset to the anchor and then places the object at the world position of
+        // that point's viewport position.
         offset = transform.position - anchor.position;
-        transform.position = Camera.main.WorldToViewportPoint(anchor.position + offset);
+        transform.position = Camera.main.ViewportToWorldPoint(Camera.main.WorldToViewportPoint(anchor.position + offset));
     }
 
     //-----------------------------------------
@@ -27,6 +27,6 @@ public class GUIScreenPositionToWorldPosition : MonoBehaviour
     private void Update()
     {
         if (isFollowingAnchor)
-            transform.position = Camera.main.WorldToViewportPoint(anchor.position + offset);
+            transform.position = Camera.main.ViewportToWorldPoint(Camera.main.WorldToViewportPoint(anchor.position + offset));
     }
 }

@@ -90,7 +90,7 @@ public class GUISwipeScreen : GameScript {
 			springPosition = Mathf.FloorToInt(localPosition.x + positionDistance / 2);
 		}
 		
-		if (nextSpringPosition - localPosition.x < 0.5f) {
+		if (Mathf.Abs(nextSpringPosition - localPosition.x) < 0.5f) {
 			springPosition = nextSpringPosition;
 		}
 		

@@ -42,7 +42,7 @@ public class SwipeMenuController : PlayfieldComponent
         }
 
         // Once within half a unit of the target page, that page becomes the resting page.
-        if ((nextSpringPosition - currentPosition.x) < 0.5f)
+        if (Mathf.Abs(nextSpringPosition - currentPosition.x) < 0.5f)
         {
             springPosition = nextSpringPosition;
         }

@@ -59,7 +59,7 @@ public static class TransformUtils
         float pixelsPerUnit = (float)Screen.height / (camera.orthographicSize * 2.0f);
         float screenFactor = Screen.height / 2;
 
-        v.x = (v.x * pixelsPerUnit) - screenFactor;
+        v.x = (v.x * pixelsPerUnit) - Screen.width / 2;
         v.y = (v.y * pixelsPerUnit) - screenFactor;
 
         v.x = Mathf.Abs(v.x);

@@ -34,10 +34,14 @@ public class GuiTests : SceneTest {
 	public void Buttons_TapFiresActionAndSwipeOver30PixelsCancelsIt(float dx, int fired){
 		GuiInput(typeof(SwipeInput));
 		Button<GUIRestartLevelButton>("RestartButton");
+		Button<GUIButton>("HelpButton").transform.position = new Vector3(2, 3, 0);
 		var restart = Listen("Game", "RestartLevel");
+		var ups = Listen("InputSFX", "ButtonUp");
 		Engine.Step();
 		Press(dx);
 		Assert.Equal(fired, restart.Count);
+		// Only the pressed button is let up, the help button nobody pressed stays silent.
+		Assert.Equal(2 - fired, ups.Count);
 	}
 	
 	[Fact]

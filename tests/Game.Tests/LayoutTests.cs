@@ -92,18 +92,35 @@ public class LayoutTests : SceneTest {
 	}
 	
 	[Fact]
-	public void ScreenPositionToWorldPosition_PlacesAtTheViewportPointOfItsAnchorAndFollowsIt(){
-		MainCamera();
+	public void ScreenPositionToWorldPosition_KeepsItsWorldOffsetToItsAnchorAndFollowsIt(){
+		MainCamera().transform.position = new Vector3(3, 1, -10);
 		Transform player = Make("Player", new Vector3(1, 0, 0)).transform;
 		GameObject ad = Make("AdBanner", new Vector3(1, 2, 0));
 		GUIScreenPositionToWorldPosition place = ad.AddComponent<GUIScreenPositionToWorldPosition>();
 		place.anchor = player;
 		place.isFollowingAnchor = true;
 		Engine.Step();
-		Near(0.65f, 0.7f, ad.transform.position);
+		Near(1, 2, ad.transform.position);
 		player.position = new Vector3(2, 0, 0);
 		Engine.Step();
-		Near(0.8f, 0.7f, ad.transform.position);
+		Near(2, 2, ad.transform.position);
+	}
+	
+	// A local anchor under a raised panel keeps the panel's offset on its free axis.
+	[Fact]
+	public void GUIAnchor_LocalPositionIsWrittenBackAsLocal(){
+		GuiCamera();
+		GUIAnchor label = Anchored("Label", Make("Panel", new Vector3(0, 2, 0)).transform);
+		label.useLocalPosition = true;
+		label.transform.localPosition = new Vector3(0, 1, 0);
+		label.anchorX.anchorViewport = GUIAnchor.Alignment.Right;
+		Engine.Step();
+		Near(3.3333f, 3, label.transform.position);
+	}
+	
+	[Fact]
+	public void WorldToScreenOrthographic_CentresXOnHalfTheWidth(){
+		Near(416, 672, TransformUtils.WorldSpaceToScreenSpaceOrthographic(MainCamera(), new Vector3(1, 2, 0)));
 	}
 	
 	[Theory]
