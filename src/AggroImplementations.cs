@@ -106,6 +106,11 @@ public class SocialAggro : AggroBase
 	void AggroDealt(Subscription subscription)
 	{
 		string sender = subscription.data[0].Read<string>();
+		// Our own gain is already counted by the component that broadcast it.
+		if(sender == name)
+		{
+			return;
+		}
 		Vector3 senderPosition = BlackBoard.Read<Vector3>(sender, "Position");
 
 		float distance = Vector3.Distance(ourTransform.position, senderPosition);

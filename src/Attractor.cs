@@ -148,15 +148,12 @@ public class Attractor : PlayfieldComponent
         if (sub.message == "AttractorDidWakeUp")
             SendUpdateMessage("Level", "AttractorChanged");
 
-        // States that arrive out of range are not stored, and stored states are never removed
-        // here; Update rechecks the range before applying any force.
-        if (InRangeOfAttractor(state))
-        {
-            if (!attractorHash.ContainsKey(state.name))
-                attractorHash.Add(state.name, state);
-            else
-                attractorHash[state.name] = state;
-        }
+        // States out of range are stored too, since either side may move into range later;
+        // Update rechecks the range before applying any force.
+        if (!attractorHash.ContainsKey(state.name))
+            attractorHash.Add(state.name, state);
+        else
+            attractorHash[state.name] = state;
     }
 
     void Update()

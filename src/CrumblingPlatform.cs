@@ -47,6 +47,7 @@ class CrumblingPlatform : PlayfieldComponent
     void FinishCrumble()
     {
         crumblingFinished = true;
+        crumbleTimer = float.PositiveInfinity;
         rebirthTimer = rebirthTimeout;
         ourObject.isRopable = false;
         ourObject.UpdateBlackboardAttributes();

@@ -113,8 +113,8 @@ class FallingPlatform : PlayfieldComponent
     void Update()
     {
         
-        // Once falling, it only checks for respawn. The fall timer runs only while a rope is on
-        // it.
+        // Once falling, it only checks for respawn. The fall timer and the shake run only while a
+        // rope is on it.
         if (ourRigidbody.useGravity)
         {
             if (transform.position.y < respawnY)
@@ -130,7 +130,7 @@ class FallingPlatform : PlayfieldComponent
         {
             StartFall();
         }
-        if (isShaking)
+        if (isShaking && isHit)
         {
 
             // Undoes the previous frame's offset so the shake never drifts the platform.

@@ -46,9 +46,9 @@ public class MoveTowardsPlayerForce : PlayfieldComponent
 
     /// <summary>
     /// The force grows with distance: speed times the offset to the player. None is applied while
-    /// recovering.
+    /// recovering. Added once per physics step, so the pull does not depend on the frame rate.
     /// </summary>
-    void Update()
+    void FixedUpdate()
     {
         if (isRecovering)
             return;

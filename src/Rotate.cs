@@ -28,10 +28,9 @@ public class Rotate : GameScript
     {
         // Accumulates an angle in radians; speed is in degrees per second.
         rad += speed * Time.deltaTime * deg2Rad;
-        // Builds a z-axis quaternion from sin(rad) and cos(rad), which turns the object through
-        // 2*rad, so it spins at twice speed in degrees per second.
-        rotation.z = Mathf.Sin(rad);
-        rotation.w = Mathf.Cos(rad);
+        // Builds a z-axis quaternion from the half angle, which turns the object through rad.
+        rotation.z = Mathf.Sin(rad / 2);
+        rotation.w = Mathf.Cos(rad / 2);
         ourTransform.rotation = rotation;
 
     }

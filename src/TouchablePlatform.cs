@@ -40,9 +40,8 @@ public class TouchablePlatform : PlayfieldComponent {
     // The rail end sits railLength along the chosen axis from the start; a negative railLength
     // puts it on the other side, e.g. -4 on a vertical rail gives an end 4 below.
     railLimitPosition = originalPosition + railLimitVector;
-    // The circle centre is computed before radiusDirection is normalized, so a non-unit direction
-    // pushes the centre further out: (0,2,0) with radius 5 puts it 10 above the start.
-    circlularRailOrigin = originalPosition + radiusDirection * movementRadius;
+    // The circle centre is movementRadius along the direction, so the start lies on the circle.
+    circlularRailOrigin = originalPosition + radiusDirection.normalized * movementRadius;
 
     radiusDirection = radiusDirection.normalized;
 

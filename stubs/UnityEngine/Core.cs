@@ -801,7 +801,8 @@ public static class Engine {
 	internal static List<KeyValuePair<Object, double>> pendingDestroys = new List<KeyValuePair<Object, double>>();
 	static Dictionary<Type, Dictionary<string, MethodInfo>> methodCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
-	/// <summary>One frame: time, physics, Start, Update, coroutines, engine ticks, LateUpdate,
+	/// <summary>One frame: time, FixedUpdate and physics (one fixed step per frame, none while time
+	/// stands still), Start, Update, coroutines, engine ticks, LateUpdate,
 	/// OnRenderObject (once: the frame's one render), OnGUI, the destroys that fell due, then the
 	/// input's one-frame flags are cleared.</summary>
 	public static void Step() {
@@ -809,6 +810,7 @@ public static class Engine {
 		inStep = true;
 		try {
 			Time.Advance(frameTime);
+			if (Time.deltaTime > 0f) RunScripts("FixedUpdate");
 			Physics.Step(Time.deltaTime);
 			RunStarts();
 			RunScripts("Update");

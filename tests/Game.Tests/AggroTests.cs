@@ -11,7 +11,9 @@ public class AggroTests : SceneTest {
 	[Fact]
 	public void Aggro_NearPlayerRisesDecaysAndSpreadsToGroupAndNeighbours(){
 		GameObject player = Player(new Vector3(2, 0, 0));
-		Make("Wolf", Vector3.zero, typeof(PlayfieldObject), typeof(RangeAggro), typeof(DecayAggro)).GetComponent<RangeAggro>().range = 5f;
+		GameObject wolf = Make("Wolf", Vector3.zero, typeof(PlayfieldObject), typeof(RangeAggro), typeof(DecayAggro), typeof(SocialAggro));
+		wolf.GetComponent<RangeAggro>().range = 5f;
+		wolf.GetComponent<SocialAggro>().range = 1f; // near enough to hear only its own gain
 		Make("Packmate", new Vector3(20, 0, 0), typeof(PlayfieldObject), typeof(GroupAggro)).GetComponent<GroupAggro>().groupMembers = new System.Collections.Generic.List<string> { "Wolf" };
 		Make("Stranger", new Vector3(20, 0, 0), typeof(PlayfieldObject), typeof(GroupAggro)).GetComponent<GroupAggro>().groupMembers = new System.Collections.Generic.List<string> { "Other" };
 		Make("Neighbour", new Vector3(-3, 0, 0), typeof(PlayfieldObject), typeof(SocialAggro)).GetComponent<SocialAggro>().range = 4f;
@@ -68,5 +70,19 @@ public class AggroTests : SceneTest {
 		ball.transform.position = new Vector3(0, -8, 0);
 		Engine.Run(1f);
 		Assert.True(moth.transform.position.y < -0.2f);
+	}
+	
+	[Fact]
+	public void Attractor_MovedIntoTheRangeOfAStillOneFeelsIt(){
+		Attractor ball = Player(Vector3.zero, typeof(Attractor)).GetComponent<Attractor>();
+		ball.attractionRange = 10f;
+		ball.attractionStrength = 10f;
+		Attractor moth = Make("Moth", new Vector3(15, 0, 0), typeof(Attractor)).GetComponent<Attractor>();
+		moth.polarity = Attractor.Polarity.Negative;
+		moth.isMovableByAttractionForce = true;
+		Engine.Run(0.5f);
+		moth.transform.position = new Vector3(5, 0, 0);
+		Engine.Run(1f);
+		Assert.Equal(4.6f, moth.transform.position.x, 1);
 	}
 }

@@ -119,7 +119,7 @@ public class MoverTests : SceneTest {
 		BlackBoard.Write("A", "Position", Vector3.zero);
 		BlackBoard.Write("B", "Position", new Vector3(1, (float)Math.Tan(10 * Math.PI / 180), 0));
 		Engine.Run(1f);
-		Assert.Equal(90f, spinner.eulerAngles.z, 1);
+		Assert.Equal(45f, spinner.eulerAngles.z, 1);
 		Assert.Equal(10f, needle.eulerAngles.z, 1);
 		Assert.Equal(270f, hook.eulerAngles.z, 1);
 		Vector3 sway = buoy.position - new Vector3(5, 5, 0);

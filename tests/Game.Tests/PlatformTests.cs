@@ -129,6 +129,19 @@ public class PlatformTests : SceneTest {
 	}
 	
 	[Fact]
+	public void CrumblingPlatform_CrumbledUnderTwoRopesRaisesItsEffectOnce(){
+		CrumblingPlatform crumbling = Plat("Crumb", Vector3.zero, typeof(CrumblingPlatform)).GetComponent<CrumblingPlatform>();
+		crumbling.substateRenderers = new[] { Make("S0", typeof(MeshRenderer)).GetComponent<MeshRenderer>() };
+		crumbling.crumbleTimeStep = 1f;
+		crumbling.stateChangeEffect = Prefab("Dust");
+		Engine.Step();
+		Dispatcher.SendMessage("Crumb", "RopeThrownTo", "Player");
+		Dispatcher.SendMessage("Crumb", "RopeThrownTo", "Hook");
+		Engine.Run(2f);
+		Assert.Single(Resources.FindObjectsOfTypeAll(typeof(GameObject)), o => o.name == "Dust(Clone)");
+	}
+	
+	[Fact]
 	public void FallingPlatform_ShakesFallsAndRespawnsLettingGoOfTheRope(){
 		GameObject platform = Plat("Faller", new Vector3(0, 5, 0));
 		FallingPlatform falling = platform.AddComponent<FallingPlatform>();
@@ -138,7 +151,7 @@ public class PlatformTests : SceneTest {
 		Player(new Vector3(-3, 5, 0));
 		var released = Listen("Player", "RopeDidRelease");
 		Engine.Step(90);
-		Assert.InRange(platform.transform.position.x, -0.25f, 0.25f);
+		Assert.Equal(new Vector3(0, 5, 0), platform.transform.position);
 		Assert.True(platform.rigidbody.isKinematic);
 		Throw(platform.transform.position);
 		Engine.Run(0.9f);
