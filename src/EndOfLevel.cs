@@ -6,9 +6,10 @@ using UnityEngine;
 [RequireComponent(typeof(SphereCollider))]
 public class EndOfLevel : PlayfieldComponent {
 	/// <summary>
-	/// Any collider entering the trigger sends the message, not only the player's.
+	/// Only the player entering the trigger sends the message.
 	/// </summary>
 	void OnTriggerEnter(Collider hit) {
-        SendMessage("Player", "DidReachEndOfLevel");
+		if (hit.gameObject.CompareTag("Player"))
+			SendMessage("Player", "DidReachEndOfLevel");
 	}
 }

@@ -131,7 +131,6 @@ public class PlayerStats : PlayfieldComponent {
     Subscribe("Player",  "SetAttributeModifier",               new SubscriptionCallback(SetAttributeModifier));
     Subscribe("Rope",    "Destroyed",                          new Callback(RopeDestroyed));
     Subscribe("Player",  "HitEnemy",                           new SubscriptionCallback(Die));
-    Subscribe("Player",  "HitEnemy",                           new Callback(ActivateParticles));
     Subscribe(name,      "RopeConnectionSourceDidConnect",     new SubscriptionCallback(RopeHit));
     Subscribe(name,      "ReleaseRope",                        new Callback(ReleaseRope));
     Subscribe(name,      "RopeThrowIntersectedGeometry",       new SubscriptionCallback(RopeThrowOnGeometry));
@@ -564,6 +563,7 @@ public class PlayerStats : PlayfieldComponent {
     isAlive = false;
     // Turning the collider into a trigger lets the dead body fall through geometry.
     collider.isTrigger = true;
+    ActivateParticles();
     
     this.SendMessage(name, "ReleaseRope");
 

@@ -779,7 +779,7 @@ public class Rope : PlayfieldComponent {
 			
 			connectionSourceJoint.maxDistance = Mathf.Clamp(
 			
-				connectionSourceJoint.maxDistance - speed, 
+				connectionSourceJoint.maxDistance + speed, 
 				clampLength ? maxDistance : 0.0f, 
 				1000.0f);
 	}

@@ -7,6 +7,7 @@ public class RopeFollowTarget : PlayfieldComponent
 {
 	bool isFollowingTarget = false;
 	string targetName;
+	Subscription targetDied;
 
 	void Start()
 	{
@@ -25,9 +26,9 @@ public class RopeFollowTarget : PlayfieldComponent
 	{
 		isFollowingTarget = true;
 		targetName = subscription.data[0].Read<string> ();
-		// A subscription is added on every follow; a stale target's Died is filtered out below by
-		// domain.
-		Subscribe (targetName, "Died", TargetDied);
+		// Each follow drops the previous target's Died subscription.
+		Unsubscribe (targetDied);
+		targetDied = Subscribe (targetName, "Died", TargetDied);
 	}
 
 	void TargetDied(Subscription subscription)

@@ -142,6 +142,9 @@ public class TrickController : PlayfieldComponent {
 	/// Responds to the rope being released
 	/// </summary>
 	void RopeRelease(Subscription sub) {
+		// A swing still under way when the rope lets go is finished here.
+		CommitPartial(new PartialDefinition(orbitDirection > 0.0f ? TrickPartial.ClockwiseOrbit : TrickPartial.CounterClockOrbit, totalAngle, Time.time));
+		totalAngle = 0.0f;
 		isRoped = false;
 		connectedObject = string.Empty;
 		
@@ -180,7 +183,7 @@ public class TrickController : PlayfieldComponent {
 						initialOrbitAngle = activeOrbitAngle;
 						
 						// commit previous move, start new
-						TrickPartial p = curDirection > 0.0f ? TrickPartial.ClockwiseOrbit : TrickPartial.CounterClockOrbit;
+						TrickPartial p = orbitDirection > 0.0f ? TrickPartial.ClockwiseOrbit : TrickPartial.CounterClockOrbit;
 						CommitPartial(new PartialDefinition(p, totalAngle, Time.time));
 						totalAngle = 0.0f;
 					} else {						

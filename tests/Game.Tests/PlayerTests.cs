@@ -134,6 +134,9 @@ public class PlayerTests : SceneTest {
 		var controls = Listen("Game", "DisableControls");
 		var ropeGone = Listen("Player", "RopeDidDestroy");
 		Engine.Step(2);
+		Make("Bee", eol.transform.position, typeof(SphereCollider), typeof(Rigidbody)).rigidbody.useGravity = false;
+		Engine.Step();
+		Assert.False(p.rigidbody.isKinematic);
 		Send("Player", "ThrowRopeToObject", "Goal");
 		Assert.Single(controls);
 		p.rigidbody.velocity = new Vector3(3, 0, 0);
@@ -169,7 +172,14 @@ public class PlayerTests : SceneTest {
 		Assert.Single(tricks);
 		p.transform.position = Quaternion.AngleAxis(80, Vector3.forward) * Vector3.down * 3f;
 		Engine.Step();
-		Assert.Equal("Orbit", tricks[1][0].Read<string>());
+		Assert.Equal("Reverse Orbit", tricks[1][0].Read<string>());
 		Assert.Equal(180f, tricks[1][1].Read<float>(), 1);
+		for (int a = 70; a >= -90; a -= 10){
+			p.transform.position = Quaternion.AngleAxis(a, Vector3.forward) * Vector3.down * 3f;
+			Engine.Step();
+		}
+		Send("Player", "ReleaseRope");
+		Assert.Equal("Orbit", tricks[2][0].Read<string>());
+		Assert.Equal(180f, tricks[2][1].Read<float>(), 1);
 	}
 }
