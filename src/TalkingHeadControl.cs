@@ -194,9 +194,8 @@ public class TalkingHeadControl : GameScript {
         dynamicDialog.entries[0].dialog = dialogue;
         dynamicDialog.entries[0].name   = entry.talker;
 
-        // The unskippable delay is only set, never reset. A later entry without the flag inherits
-        // the 10 seconds.
-        if (entry.showDuringTutorial) dynamicDialog.entries[0].unskipableDelay = 10f;
+        // A tutorial entry stays 10 seconds unskippable; any other entry has no unskippable delay.
+        dynamicDialog.entries[0].unskipableDelay = entry.showDuringTutorial ? 10f : 0f;
 
         dynamicDialog.Clear();
         dynamicDialog.Run();

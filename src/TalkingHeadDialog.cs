@@ -335,13 +335,13 @@ public class TalkingHeadDialog : GameScript
         this.isTyping = true;
         this.canStartTyping = false;
         // Typing begins 0.1 s later. TimerStartTyping checks typingTimer so it never adds a second
-        // repeating timer.
+        // repeating timer, and isTyping so a dialog finished meanwhile stays empty.
         Timer.Add(0.1f, TimerStartTyping);
     }
 
     private void TimerStartTyping()
     {
-        if (this.typingTimer == null)
+        if (this.typingTimer == null && this.isTyping == true)
         {
             // Repeating timer: Type runs every typingSpeed seconds.
             this.typingTimer = Timer.Add(this.entry.typingSpeed, Type, true);
@@ -447,8 +447,8 @@ public class TalkingHeadDialog : GameScript
     }
 
     /// <summary>
-    /// Slides the box to x = -10 over 1 s regardless of timescale. The finish messages go out only
-    /// when the dialog is active and not typing.
+    /// Slides the box to x = -10 over 1 s regardless of timescale, and stops the typing and delay
+    /// timers. The finish messages go out once, when the dialog is active.
     /// </summary>
     public void DialogFinished()
     {
@@ -458,8 +458,29 @@ public class TalkingHeadDialog : GameScript
         this.currentEntry = -1;
         this.isWaitingForInput = false;
 
-        if (this.isActive == true && this.isTyping == false)
+        if (this.typingTimer != null)
         {
+            this.typingTimer.Remove();
+            this.typingTimer = null;
+        }
+
+        if (this.skipableDelayTimer != null)
+        {
+            this.skipableDelayTimer.Remove();
+            this.skipableDelayTimer = null;
+        }
+
+        if (this.unskipableDelayTimer != null)
+        {
+            this.unskipableDelayTimer.Remove();
+            this.unskipableDelayTimer = null;
+        }
+
+        this.isTyping = false;
+
+        if (this.isActive == true)
+        {
+            this.isActive = false;
             this.SendFinish();
             this.SendMessage("GUICommentBar", "Hide");
         }
@@ -641,6 +662,12 @@ public class TalkingHeadDialog : GameScript
 
     private void TimedActivation()
     {
+        // A dialog finished before its slide-in stays off screen.
+        if (isActive == false)
+        {
+            return;
+        }
+
         // Puts the box off screen at x = -10, then bounces it to x = 0 over 0.5 s.
         Vector3 pos = this.transform.position;
         pos.x = -10;
@@ -658,7 +685,7 @@ public class TalkingHeadDialog : GameScript
         }
 
         // if there are more than one comments and next will interrupt this one
-        if (this.entries.Count > 1 && entries[0].alignment != entries[1].alignment)
+        if (this.entries.Count > 1)
         {
             this.EnableBubbles(this.entries[1]);
             this.EnableHeads(this.entries[1]);

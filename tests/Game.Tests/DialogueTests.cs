@@ -92,6 +92,23 @@ public class DialogueTests : SceneTest {
 	}
 	
 	[Fact]
+	public void Dialogues_ScreenShownWhileTypingEndsTheDialogOnceAndForGood(){
+		Heads();
+		TalkingHeadDialog dialog = Dialog("Dialog_0", "Hello there");
+		var finished = Listen("DialogueControl", "DialogueDidFinish");
+		Engine.Step();
+		Dispatcher.SendMessage("Dialog_0", "Activate");
+		Engine.Run(0.3f);
+		Dispatcher.SendMessage("UI", "ShowScreen", "RestartLevel");
+		Assert.Single(finished);
+		Engine.Run(1f);
+		Assert.Equal("", Top(dialog));
+		Engine.Run(6f);
+		Dispatcher.SendMessage("UI", "ShowScreen", "RestartLevel");
+		Assert.Single(finished);
+	}
+	
+	[Fact]
 	public void Dialogues_ByNameRunsTheMappedLineAndATutorialLineStaysForItsUnskipableDelay(){
 		BlackBoard.Write("Game", "TutorialLevel", true);
 		TalkingHeadDialog dynamic = Heads(new TalkingHeadControl.TalkingHeadControlEntry { dialogueName = "tip", domain = "Game", message = "Tip",
