@@ -98,20 +98,24 @@ public class BalloonEnemy : PlayfieldComponent
 				// parked off-screen while transformed.
 				transform.position = ropingCollectableInstance.transform.position;
 			}
+			else
+			{
+				// With no reward it reappears where it transformed.
+				transform.position = rewardSpawnPosition;
+			}
 			
 			if (dropList != null)
 			{
 				dropList.ResetReward();
-				
-				// Movement components come back on only when a DropList exists, matching the
-				// reward path that turned them off.
-				SetOtherMovementComponents(true);
 				
 				if (stateChangeParticleFX != null)
 				{
 					Instantiate(stateChangeParticleFX, transform.position, Quaternion.identity);
 				}
 			}
+			
+			// Movement components come back on, as Transforming turned them off.
+			SetOtherMovementComponents(true);
 			
 			// Ropable again, as before StartTransformPulse; SetLethality writes the flags.
 			ourObject.isRopable = true;
@@ -129,9 +133,9 @@ public class BalloonEnemy : PlayfieldComponent
 			this.SendMessage(name, "SetLethality", false);
 			break;
 		case BalloonEnemyState.Transformed:
-			// Stops the pulse started in StartTransformPulse so the scale reset below is not
-			// overwritten.
-			iTween.Stop(gameObject);
+			// Stops the pulse that StartTransformPulse started on the child, which would otherwise
+			// loop on.
+			iTween.Stop(transform.GetChild(0).gameObject);
 			transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 			if (stateChangeParticleFX != null)
 			{
@@ -144,6 +148,7 @@ public class BalloonEnemy : PlayfieldComponent
 			recoveryTimer = recoveryTime - recoveryPulseDuration;
 			
 			Vector3 lastStatePosition = transform.position;
+			rewardSpawnPosition = lastStatePosition;
 			// Moves the enemy far outside the playfield instead of disabling it, so Update keeps
 			// running the recovery countdown.
 			transform.position = new Vector3(9000,9000,0);
@@ -226,7 +231,7 @@ public class BalloonEnemy : PlayfieldComponent
 		if (currentAnimationTime > 0.0f)
 		{
 			// Retrieve the current time of the animation and normalize it
-			normalizedCurrentAnimationTime = soundControlAnimation[soundControlAnimation.clip.name].normalizedTime % currentAnimationTime;
+			normalizedCurrentAnimationTime = soundControlAnimation[soundControlAnimation.clip.name].normalizedTime % 1.0f;
 			// If new animation time is smaller than before, animation has reloaded, and some sound events are due
 			if (normalizedCurrentAnimationTime < previousAnimationTime)
 			{

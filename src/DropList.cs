@@ -150,8 +150,8 @@ public class DropList  : MonoBehaviour
         	if (rewardInstance == null)
         	{
 				GameObject rewardPrefab = SelectRandomDropWithChance(Random.Range(0.0f, 1.0f));
-				// A null pick is instantiated only when allowEmptyDrops is set.
-				if (rewardPrefab == null && !allowEmptyDrops)
+				// A roll that picks no entry yields nothing, allowEmptyDrops set or not.
+				if (rewardPrefab == null)
 				{
 					return null;
 				}

@@ -24,9 +24,9 @@ public class PerimeterDefenceEnemy : PlayfieldComponent {
 		originalPosition = transform.position;
 		Transform hitler = gameObject.transform.Find("char_bighitler");
 		if (hitler != null) { this.isHitler = true;}
-		// Starting at infinity lets the first detection play the sound. After that the stored time
-		// never exceeds the real time, so the check fails and the sound fires at most once.
-		lastSoundTrig = Mathf.Infinity;
+		// Starting at minus infinity lets the first detection play the sound. After that it plays
+		// again only once soundTrigDelay seconds have passed.
+		lastSoundTrig = Mathf.NegativeInfinity;
 	}
 	
 	void Update()
@@ -38,7 +38,7 @@ public class PerimeterDefenceEnemy : PlayfieldComponent {
 		// the enemy guards a fixed area.
 		if(Vector3.Distance(originalPosition, playerPosition) <= defenceRange)
 		{
-			if (this.isHitler  && lastSoundTrig > Time.realtimeSinceStartup) {
+			if (this.isHitler  && Time.realtimeSinceStartup - lastSoundTrig > soundTrigDelay) {
 				SendMessage("Game", "HitlerDetectedPlayer");
 				lastSoundTrig = Time.realtimeSinceStartup;
 			}

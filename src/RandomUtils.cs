@@ -15,7 +15,7 @@ public static class RandomUtils
 
         for (int last = length - 1; last > 0; last--)
         {
-            int r = Random.Range(0, last);
+            int r = Random.Range(0, last + 1);
             int tmp = array[r];
             array[r] = array[last];
             array[last] = tmp;

@@ -169,6 +169,16 @@ public class CollectableTests : SceneTest {
 		}
 	}
 	
+	[Fact]
+	public void RandomUtils_ShuffleSometimesLeavesAnIndexInPlace(){
+		bool stayed = false;
+		for (int i = 0; i < 50 && !stayed; i++){
+			int[] order = RandomUtils.GetRandomOrder(3);
+			stayed = order[0] == 0 || order[1] == 1 || order[2] == 2;
+		}
+		Assert.True(stayed);
+	}
+	
 	[Theory]
 	[InlineData(0f, true)]
 	[InlineData(-10f, false)]

@@ -49,6 +49,27 @@ public class EnemyTests : SceneTest {
 		Assert.True(mover.enabled);
 		Assert.True(Vector3.Distance(balloon.transform.position, reward) < 0.5f);
 		Assert.True(BlackBoard.Read<bool>("Balloon", "IsRopable"));
+		Assert.Equal(Vector3.one, balloon.transform.GetChild(0).localScale);
+	}
+	
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void Enemies_BalloonWithNoRewardComesBackWhereItTransformedAndMovesAgain(bool emptyDropList){
+		Player(Vector3.zero, typeof(Rope));
+		GameObject balloon = Balloon(new Vector3(4, 0, 0), typeof(MoveTowardsPlayer));
+		if (emptyDropList){
+			DropList drop = balloon.AddComponent<DropList>();
+			drop.allowEmptyDrops = true;
+			drop.dropList = new[] { new DropList.LootListEntry(Prefab("Coin"), 0f) };
+		}
+		Engine.Step();
+		Dispatcher.SendMessage("Player", "ThrowRopeToObject", "Balloon");
+		Engine.Run(3.2f);
+		Assert.True(balloon.transform.position.x > 8999f);
+		Engine.Run(2f);
+		Assert.True(balloon.GetComponent<MoveTowardsPlayer>().enabled);
+		Assert.True(Vector3.Distance(balloon.transform.position, new Vector3(4, 3, 0)) < 0.2f);
 	}
 	
 	// The mended fault: StartRecovery's timer now ends the recovery (EnemyDidRecover) after recoveryTime.
