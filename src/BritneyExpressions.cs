@@ -270,7 +270,7 @@ public class BritneyExpressions : MonoBehaviour {
 		excitedTimer -= Time.deltaTime;
 		
 		if (!initialRopeThrown) {
-			LookToDirection(Vector3.up);
+			LookToDirection(BlackBoard.Read<Vector3>("Player", "Position") + Vector3.up);
 		} else {
 			// With no danger found, the eyes keep their last direction.
 			if ( lethal_distance < float.PositiveInfinity ) {

@@ -20,8 +20,8 @@ public static class Interpolate
 		vertices = new Vector2[]{v1, v1, v1, v2, v3, v4, v4, v4};
 
         int resultIndex = 0;
-        // The 8 vertices give 4 segments, so result must hold 4 * divisions points.
-        for (int i = 0; i < vertices.Length-4; i++)
+        // The 8 vertices give 5 segments, so result must hold 5 * divisions points.
+        for (int i = 0; i < vertices.Length-3; i++)
         {
 			Vector2[] b = OptimizedBSpline(vertices[i], vertices[i + 1], vertices[i + 2], vertices[i + 3], divisions);
             for (int j = 0; j < b.Length; j++)

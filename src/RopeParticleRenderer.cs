@@ -30,6 +30,7 @@ public class RopeParticleRenderer : GameScript
     public GameObject feather;
 
     private GameObject featherInstance;
+    private Timer featherTimer;
 
     ///<summary>
     /// Initializes all the particle effects and sets any needed references
@@ -103,6 +104,11 @@ public class RopeParticleRenderer : GameScript
     void FeatherBonusDidActivate(Subscription subscription)
     {
         Vector3 playerPos = subscription.data[0].Read<Vector3>();
+        // A hide still pending from the last deactivation must not hide the new bonus.
+        if (featherTimer != null)
+        {
+            featherTimer.Remove();
+        }
         featherInstance.active = true;
         featherInstance.transform.position = playerPos;
     }
@@ -110,7 +116,7 @@ public class RopeParticleRenderer : GameScript
     void FeatherBonusDidDeactivate()
     {
         // Hides the feather after a one second delay instead of right away.
-        Timer.Add(1f, new Callback(DeactivateFeathers));
+        featherTimer = Timer.Add(1f, new Callback(DeactivateFeathers));
     }
 
     void DeactivateFeathers()

@@ -270,14 +270,14 @@ public class RopeRenderer : GameScript {
             private Vector3[]   vectorLineNodes;
             private VectorLine  line;
             private string      name;
-            private int         betweenNodeCount = 8;
+            private int         betweenNodeCount = 11;
 
             public Spline(string name, Material material) {
 
                 // Save name
                 this.name = name;
 
-                // Allocate vector nodes
+                // Allocate vector nodes: the spline's 5 segments of 3 points fill all 15
                 vectorLineNodes = new Vector3[betweenNodeCount + 4];
 
                 // Create vector line

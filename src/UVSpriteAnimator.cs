@@ -104,7 +104,9 @@ public class UVSpriteAnimator
     public void SetVerticalIndex(int index)
     {
         verticalIndex = index;
-        SetFrame(currentFrame);
+        // SetFrame takes the row from the frame number, so the current column is moved to that row.
+        int columns = (int)(1.0f / size.x);
+        SetFrame(currentFrame % columns + verticalIndex * columns);
     }
 
 }

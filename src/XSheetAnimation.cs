@@ -138,6 +138,10 @@ public class XSheetAnimationClip
 
 
         }
+        if (frames.Length > 0)
+        {
+            tmp.Add(frames[frames.Length - 1]);
+        }
         frames = tmp.ToArray();
     }
 }
@@ -240,17 +244,19 @@ public class XSheetAnimation : MonoBehaviour
         switch (xSheetAnimation.wrapMode)
         { 
             case WrapMode.Default:
-
-
-                break;
             case WrapMode.Once:
                 // Stops once the index runs past the last frame, leaving the last applied frame on
-                // screen.
+                // screen; Default plays as Once, the Animation component's default.
                 if (nextFrame >= l)
                 {
                     isPlaying = false;
                     return;
                 }
+
+                break;
+            case WrapMode.ClampForever:
+                // Holds the last frame and keeps playing.
+                nextFrame = Mathf.Min(nextFrame, l - 1);
 
                 break;
             case WrapMode.Loop:
@@ -356,6 +362,8 @@ public class XSheetAnimation : MonoBehaviour
 
 
         currentFrame = 0;
+        sign = 1;
+        isPong = false;
 
         isPlaying = false;
 

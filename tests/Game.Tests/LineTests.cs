@@ -34,11 +34,11 @@ public class LineTests : SceneTest {
 		Dispatcher.SendMessage("Rope", "RopeThrownTo", "Hero", "Hook");
 		Engine.Step();
 		Assert.Equal(1, Count("RopeRendererLine"));
-		// A long rope is drawn straight: its middle point minus its end is 5/11 of end-to-start.
-		Near(0, -2.5f, BlackBoard.Read<Vector3>("Hero", "RopeNormal"));
+		// A long rope is drawn straight: its middle point minus its end is half of end-to-start.
+		Near(0, -2.75f, BlackBoard.Read<Vector3>("Hero", "RopeNormal"));
 		hero.transform.position = new Vector3(1.1f, 0, 0);
 		Engine.Step();
-		Near(0.5f, -2.5f, BlackBoard.Read<Vector3>("Hero", "RopeNormal"));
+		Near(0.55f, -2.75f, BlackBoard.Read<Vector3>("Hero", "RopeNormal"));
 		
 		Dispatcher.SendMessage("Hero", "RopeConnectionSourceDidRelease", "Other");
 		Engine.Step();
@@ -56,7 +56,7 @@ public class LineTests : SceneTest {
 		Engine.Run(0.2f);
 		Dispatcher.SendMessage("Rope", "RopeThrownTo", "Hero", "Hook");
 		Engine.Step();
-		// Nodes at (2.4, 0.9) and (1.2, 1.3) bow the B-spline: point 6 is (1.8, 0.817), point 11 (0.459, 1.734).
-		Near(1.3407f, -0.9173f, BlackBoard.Read<Vector3>("Hero", "RopeNormal"));
+		// Nodes at (2.4, 0.9) and (1.2, 1.3) bow the B-spline: point 7 is (1.822, 1.010), point 14 (0.007, 1.996) by the hook.
+		Near(1.8148f, -0.9852f, BlackBoard.Read<Vector3>("Hero", "RopeNormal"));
 	}
 }

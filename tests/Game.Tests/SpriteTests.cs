@@ -130,6 +130,18 @@ public class SpriteTests : SceneTest {
 		Assert.True(sheet.isPlaying && state.speed == 0);
 		Engine.Step(2);
 		Assert.False(sheet.isPlaying);
+		// A part's row is chosen apart from its column.
+		sheet.parts[0].SetVerticalIndex(2);
+		Near(0.25f, 0.5f, mesh.uv[0]);
+		
+		// A ping-pong clip stopped while running back, then one that holds its last row.
+		sheet.xSheetAnimations = new[] { new XSheetAnimationClip("swing", 30, WrapMode.PingPong, rows), new XSheetAnimationClip("hold", 30, WrapMode.ClampForever, rows) };
+		sheet.Play("swing");
+		Engine.Step(8);
+		sheet.Play("hold");
+		Engine.Step(10);
+		Assert.True(sheet.isPlaying);
+		Assert.Equal(8 / 30f, state.time, 4);
 	}
 	
 	[Fact]
