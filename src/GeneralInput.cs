@@ -183,11 +183,18 @@ public class GeneralInput : GameScript {
         }
 
         /// <summary>
-        /// Sends nothing while the pan is inactive, so PanDidFinish, set just as the pan stops, is
-        /// only sent if the pan is active again by the time SendEvents runs.
+        /// While the pan is inactive only PanDidFinish is sent, once, at the last sent position.
         /// </summary>
         public void SendEvents() {
-            if (!panActive) { return; }
+            if (!panActive) {
+                if (panFinished) {
+                    Dispatcher.SendMessage("Input", "PanDidFinish",
+                        previousPanPosition,
+                        Time.time - panStartTime);
+                    panFinished = false;
+                }
+                return;
+            }
 
             if(panFinished && panBecameActive){
                 panBecameActive = false;
@@ -470,8 +477,8 @@ public class GeneralInput : GameScript {
             // nothing.
             TouchPhase phase = TouchPhase.Canceled;
 
-            // Axis input moves fake finger 1 from (200,200); starting sends Began, release sends
-            // Ended, but one finger alone never reaches the two required for a pan.
+            // Axis input moves fake fingers 1 and 2 together from (200,200), the two a pan needs;
+            // starting sends Began, release sends Ended.
             if (xAxis == 0 && yAxis == 0) {
                 if (virtualPanDistance != Vector2.zero) {
                     phase = TouchPhase.Ended;
@@ -486,6 +493,7 @@ public class GeneralInput : GameScript {
             }
 
             panningState.ProcessPanningTouchActual(1, phase, new Vector2(200, 200) + virtualPanDistance);
+            panningState.ProcessPanningTouchActual(2, phase, new Vector2(200, 200) + virtualPanDistance);
             panningState.SendEvents();
 
             BlackBoard.Write("Input", "Horizontal", Input.GetAxis("Horizontal") * Mathf.PI);
@@ -511,6 +519,12 @@ public class GeneralInput : GameScript {
                         }
                     }
 
+                    // The fingers holding the d-pad or its button steer; only the others pan.
+                    if (!(dpadState.active && t.fingerId == dpadState.touchIdentifier)
+                        && !(dpadState.buttonState && t.fingerId == dpadState.buttonIdentifier)) {
+                        panningState.ProcessPanningTouch(t);
+                    }
+
                     // Touch messages are held back while a two-finger pan is active.
                     if (!panningState.panActive) {
                         if (t.phase == TouchPhase.Began) {
@@ -533,6 +547,7 @@ public class GeneralInput : GameScript {
                     }
                 }
             }
+            panningState.SendEvents();
 
             if (Application.platform == RuntimePlatform.IPhonePlayer) {
                 // Tilt becomes horizontal input; Android uses the negated y axis where iOS uses x.

@@ -77,10 +77,10 @@ public class RopeController : PlayfieldComponent
 
 	void DpadRefresh()
 	{
-		// Subscriptions are chosen once from the blackboard schemes, but nothing here sets
-		// didControlSubs, so every refresh repeats these subscriptions.
+		// Subscriptions are chosen once from the blackboard schemes; later refreshes keep them.
 		if (!didControlSubs)
 		{
+			didControlSubs = true;
 			padControlScheme = (DpadProperties.DpadControlScheme)BlackBoard.Read<int>("Dpad", "DpadControlScheme");
 			ropeControlScheme = (DpadProperties.RopeControlScheme)BlackBoard.Read<int>("Dpad", "RopeControlScheme");
 
@@ -473,9 +473,10 @@ public class RopeController : PlayfieldComponent
 			// all are rejected, nothing is thrown.
 			do
 			{
-				throwToTarget = true;
+				// Empty names and this object's own name are skipped like in the first search.
+				throwToTarget = potentialTarget.Length > 0 && potentialTarget != name;
 
-				if (potentialTarget.Length > 0)
+				if (throwToTarget)
 				{
 					// Do not target certain objects if not end of a junction
 					bool isLethalTarget = BlackBoard.Read<bool>(potentialTarget, "IsLethal");

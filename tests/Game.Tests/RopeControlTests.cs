@@ -74,6 +74,7 @@ public class RopeControlTests : RopeScene {
 		Thing("Hook", 0, 6, true);
 		Player(Vector3.zero, typeof(RopeController));
 		Engine.Step(2);
+		Dispatcher.SendMessage("Dpad", "DpadPropertiesDidRefresh");
 		KeyZ(true);
 		Assert.Equal(pressed, Connected);
 		KeyZ(false);
@@ -98,6 +99,32 @@ public class RopeControlTests : RopeScene {
 		Finger(0, 200, TouchPhase.Moved);
 		Engine.Run(0.5f);
 		Assert.Equal(pushes, player.rigidbody.velocity.x > 1f);
+	}
+	
+	static void Pan(float dx, TouchPhase phase){
+		Input.SetAxis("Horizontal", phase == TouchPhase.Ended ? 0 : 1);
+		Input.SetTouches(new Touch(0, new Vector2(300 + dx, 300), Vector2.zero, phase), new Touch(1, new Vector2(400 + dx, 300), Vector2.zero, phase));
+		Engine.Step();
+	}
+	
+	[Theory]
+	[InlineData(RuntimePlatform.WindowsPlayer)]
+	[InlineData(RuntimePlatform.IPhonePlayer)]
+	public void RopeControl_AxisOrTwoFingerPanStartsMovesAndFinishes(RuntimePlatform platform){
+		Application.platform = platform;
+		Controls(Pad.None, Scheme.TouchToTarget);
+		var pans = Listen("Input", "Pan");
+		var starts = Listen("Input", "PanDidStart");
+		var finishes = Listen("Input", "PanDidFinish");
+		Engine.Step(2);
+		for (int i = 1; i <= 2; i++){
+			Pan(0, TouchPhase.Began);
+			Pan(50, TouchPhase.Moved);
+			Pan(50, TouchPhase.Ended);
+			Assert.Equal(i, starts.Count);
+			Assert.Equal(i, finishes.Count);
+		}
+		Assert.Contains(pans, pan => pan[3].Read<Vector2>().x > 0);
 	}
 	
 	[Fact]
