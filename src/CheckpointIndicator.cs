@@ -11,23 +11,19 @@ public class CheckpointIndicator : PlayfieldComponent {
 	}
 
 	/// <summary>
-	/// Announces a checkpoint when the player's height, taken modulo 100, climbs to the checkpoint
-	/// height.
+	/// Announces a checkpoint each time the player's height climbs to the checkpoint height, one
+	/// every 100 meters.
 	/// </summary>
 	[SubscriptionDocumentation("", "", "Player", "PlayerReachedCheckpoint", "<int> current height")]
 	void Update () {
         int currentHeight = (int)BlackBoard.Read<Vector3>("Player", "Position").y;
-        // After the modulo the height is 0 to 99, so with checkpointHeight at 100 metersToGo never
-        // reaches 0.
-        currentHeight %= 100;
-        // Counts only rises; previousHeight is never reset, so a drop from 99 to 0 stops further
-        // updates.
+        // Counts only rises: falling back and climbing again shows nothing new.
         if (currentHeight > previousHeight) {
             previousHeight = currentHeight;
             int metersToGo = checkpointHeight - currentHeight;
             metersToGo = Mathf.Clamp(metersToGo, 0, 999);
             if (metersToGo == 0) {
-                checkpointHeight = 100;
+                checkpointHeight += 100;
                 SendMessage("Player", "PlayerReachedCheckpoint", currentHeight);
             }
             SendMessage(name, "NumberValueDidChange", metersToGo);

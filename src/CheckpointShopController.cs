@@ -153,7 +153,7 @@ class CheckpointShopController : PlayfieldComponent
 		
 		int coins = BlackBoard.Read<int>("Player", "Coins");
 		// Strictly less than, so a price equal to the player's coins cannot be bought.
-		if( entry.basePrice < coins )
+		if( entry != null && entry.basePrice < coins )
 		{
 			this.SendMessage("Player", "DidBuyItem", entry.basePrice, entry.type, entry.collectionPrefab.name);
 			wasItemPurchased = true;
@@ -198,14 +198,15 @@ class CheckpointShopController : PlayfieldComponent
 			// Started by name so the coroutine can be addressed by that name.
 			StartCoroutine("SlowDownTime");
 			
-			SelectNewItems();
-			
 			touchSubscription = Subscribe("Input", "TouchDidStart", TouchInput);
 			
 			shopActive = true;
 			
 			// ignoretimescale lets the slide run while timeScale is dropping to zero.
 			iTween.MoveTo(gameObject, iTween.Hash("y", 0.0f, "time", 1, "easetype", "easeoutbounce", "ignoretimescale", true));
+			
+			// Last, so that with nothing to sell ExitShop finds the shop active and leaves at once.
+			SelectNewItems();
 		}
 	}
 	
@@ -213,6 +214,8 @@ class CheckpointShopController : PlayfieldComponent
 	{
 		if( shopActive )
 		{
+			// Leaving before time has stopped ends the slow-down where it is.
+			StopCoroutine("SlowDownTime");
 			StartCoroutine("RestartTime");
 			shopActive = false;
 	

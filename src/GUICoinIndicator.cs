@@ -35,9 +35,10 @@ public class GUICoinIndicator : GameScript {
 	{
 		int itemCost = subscription.data[0].Read<int>();
 		coins -= itemCost;
-		// The count never goes below zero, and the blackboard value is not updated on purchase.
+		// The count never goes below zero, and is mirrored to the blackboard as on collection.
 		if(coins < 0)
 			coins = 0;
+		BlackBoard.Write("Player", "Coins", coins);
 		SendMessage(name, "NumberValueDidChange", coins);
 	}
 }

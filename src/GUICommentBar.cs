@@ -3,8 +3,8 @@ using UnityEngine;
 public class GUICommentBar : GameScript 
 {
 	/// <summary>
-	/// The flag changes only when a tween completes, so a Show or Hide sent during an animation is
-	/// ignored or repeated against the old state.
+	/// The flag changes as a tween starts and again as it completes, so a Hide sent while the bar
+	/// slides in slides it back out.
 	/// </summary>
 	bool hidden = true;
 	
@@ -26,6 +26,7 @@ public class GUICommentBar : GameScript
 	void Show() {
 		if(hidden) {
 			Debug.Log ("guicommentbar::show");
+			hidden = false;
 			Vector3 position = transform.position;
 			// Jumps to y 3 before sliding down. Note it sets the world y while the tween targets
 			// the local y of 0.
@@ -40,6 +41,7 @@ public class GUICommentBar : GameScript
 	void Hide() {
 		if(!hidden) {
 			Debug.Log ("guicommentbar::hide");
+			hidden = true;
 			iTween.MoveTo(gameObject, iTween.Hash("y", 3, "islocal", true, "easetype", "linear", "time", 0.6f, "ignoretimescale", true, "oncomplete", "DidHide"));
 		} else {
 			Debug.Log ("attempt to HIDE a shown commentbar");

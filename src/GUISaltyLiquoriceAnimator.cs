@@ -65,7 +65,7 @@ public class GUISaltyLiquoriceAnimator : GameScript
                 break;
             }
         }
-        BlackBoard.Write("Game", "NumberOfRewards", i + 1);
+        BlackBoard.Write("Game", "NumberOfRewards", i);
 
         // Check if we unlocked a new reward
         if (i > previousMaxRewards)

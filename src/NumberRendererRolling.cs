@@ -92,6 +92,9 @@ public class NumberRendererRolling : GameScript {
 		int offset = digitCount - stringLength;
 		for (int i = 0; i < digitCount; i++) {
 			if (i < offset) {
+				// Slots left of a shorter number roll out and start again from empty.
+				HideNumber(i);
+				digits[i].value = -1;
 				continue;
 			}
 			int index = i - offset;

@@ -548,7 +548,16 @@ public class MonoBehaviour : Behaviour {
 	public Coroutine StartCoroutine(string methodName) {
 		MethodInfo m = Engine.FindMethod(GetType(), methodName);
 		if (m == null) throw new ArgumentException("Coroutine '" + methodName + "' couldn't be started: no such method on " + GetType().Name);
-		return StartCoroutine((IEnumerator)Engine.Invoke(m, this, null));
+		Coroutine co = StartCoroutine((IEnumerator)Engine.Invoke(m, this, null));
+		co.methodName = methodName;
+		return co;
+	}
+
+	/// <summary>Stops the coroutines this script started by that method name.</summary>
+	public void StopCoroutine(string methodName) {
+		foreach (Coroutine co in Engine.coroutines) {
+			if (ReferenceEquals(co.owner, this) && co.methodName == methodName) co.done = true;
+		}
 	}
 
 	internal override void EnabledChanged() {
@@ -728,6 +737,7 @@ public sealed class WaitForSeconds : YieldInstruction {
 public sealed class Coroutine : YieldInstruction {
 	internal MonoBehaviour owner;
 	internal bool done;
+	internal string methodName;
 	IEnumerator routine;
 	int resumeFrame;
 	double resumeTime;

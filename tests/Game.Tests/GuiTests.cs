@@ -74,6 +74,7 @@ public class GuiTests : SceneTest {
 		for (int i = 0; i < 5; i++) Dispatcher.SendMessage("Player", "DidCollect", "Coin_" + i, "", "Coin");
 		Press();
 		Assert.Equal(left, coins[coins.Count - 1][0].Read<int>());
+		Assert.Equal(left, BlackBoard.Read<int>("Player", "Coins"));
 	}
 	
 	[Fact]

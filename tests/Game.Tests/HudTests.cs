@@ -89,7 +89,7 @@ public class HudTests : SceneTest {
 		Assert.Equal(new[] { 0f, 1000f }, new[] { Y(shield, "s_active"), Y(shield, "s_inactive") });
 		Assert.Equal(new[] { 1000f, 0f }, new[] { Y(antigravity, "a_active"), Y(antigravity, "a_inactive") });
 		Assert.Single(gained);
-		Assert.Equal(2, BlackBoard.Read<int>("Game", "NumberOfRewards"));
+		Assert.Equal(1, BlackBoard.Read<int>("Game", "NumberOfRewards"));
 		Assert.Equal(new[] { 1f, 0f, 0f }, Array.ConvertAll(rewardIcons, r => r.material.GetFloat("_FillAmount")));
 		Assert.InRange(fps[fps.Count - 1][0].Read<int>(), 59, 60);
 		
@@ -131,6 +131,9 @@ public class HudTests : SceneTest {
 		Send("Odometer", "NumberValueDidChange", 345);
 		Engine.Run(1f);
 		Assert.Equal("10", Shown(d));
+		Send("Odometer", "NumberValueDidChange", 7);
+		Engine.Run(1.5f);
+		Assert.Equal("7", Shown(d)); // the leading 1 rolled out
 	}
 	
 	[Fact]
@@ -158,6 +161,10 @@ public class HudTests : SceneTest {
 		Assert.Equal(0.5f, text.transform.position.x, 1);
 		Engine.Run(1.2f);
 		Assert.Equal(new Vector3(-0.5f, 0.5f, 0), text.transform.position);
+		BlackBoard.Write("Player", "Position", new Vector3(0, 100, 0));
+		Engine.Step();
+		Assert.Equal(100, reached[1][0].Read<int>());
+		Assert.Equal(0, meters[2][0].Read<int>());
 	}
 	
 	[Fact]

@@ -6,9 +6,10 @@ public class ShopTests : SceneTest {
 	/// <summary>
 	/// The level's input object, a coin counter holding five collected coins, and the shop (a
 	/// type the game keeps internal) with one item slot at viewport (0.1, 0.5) once slid in,
-	/// selling one item as its inspector would list it.
+	/// selling one item as its inspector would list it; with a spare, a first slot above it whose
+	/// item text still reads as the inspector left it.
 	/// </summary>
-	static GameObject Shop(int price, float rarity = 1f){
+	static GameObject Shop(int price, float rarity = 1f, string spare = null){
 		Make("Input", typeof(DpadProperties)).GetComponent<DpadProperties>().dpadControlScheme = DpadProperties.DpadControlScheme.None;
 		GameObject.Find("Input").AddComponent<GeneralInput>();
 		Make("CoinRenderer", typeof(GUICoinIndicator));
@@ -20,6 +21,13 @@ public class ShopTests : SceneTest {
 		controller.shopSellableItems = new[] { entry };
 		controller.itemTexts = new[] { item };
 		controller.priceTexts = new[] { cost };
+		if (spare != null){
+			GUIText s = Make("Spare", new Vector3(0.1f, 0.7f, 0), typeof(GUIText)).GetComponent<GUIText>();
+			s.text = spare;
+			s.transform.parent = controller.transform;
+			controller.itemTexts = new[] { s, item };
+			controller.priceTexts = new[] { Make("SparePrice", typeof(GUIText)).GetComponent<GUIText>(), cost };
+		}
 		Engine.Step();
 		for (int i = 0; i < 5; i++) Dispatcher.SendMessage("Player", "DidCollect", "Coin_" + i, "", "Coin");
 		return controller.gameObject;
@@ -73,5 +81,28 @@ public class ShopTests : SceneTest {
 		Tap(x, y);
 		Assert.Empty(bought);
 		Assert.Equal(price == 5 ? 0 : 1, left.Count);
+	}
+	
+	[Fact]
+	public void Shop_WithNothingToSellLeavesAtOnceAndTimeRunsOn(){
+		GameObject shop = Shop(3, 0f);
+		var left = Listen("Player", "PlayerDidExitShop");
+		Dispatcher.SendMessage("Player", "PlayerDidEnterShop");
+		Engine.Run(1.2f);
+		Assert.Single(left);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(0.7f, shop.transform.position.y, 3);
+	}
+	
+	[Fact]
+	public void Shop_TappingASlotLeftEmptyBuysNothingAndStaysOpen(){
+		Shop(3, 1f, "Item");
+		var bought = Listen("Player", "DidBuyItem");
+		var left = Listen("Player", "PlayerDidExitShop");
+		Dispatcher.SendMessage("Player", "PlayerDidEnterShop");
+		Engine.Run(1.2f);
+		Tap(70, 665);
+		Assert.Empty(bought);
+		Assert.Empty(left);
 	}
 }
