@@ -481,8 +481,9 @@ public class TalkingHeadDialog : GameScript
         if (this.isActive == true)
         {
             this.isActive = false;
-            this.SendFinish();
+            // The bar is hidden before the finish, which may start the next queued dialogue.
             this.SendMessage("GUICommentBar", "Hide");
+            this.SendFinish();
         }
     }
 

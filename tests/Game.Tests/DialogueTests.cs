@@ -141,6 +141,7 @@ public class DialogueTests : SceneTest {
 		Assert.Equal("Dialog_1", started[1][0].Read<string>());
 		Engine.Run(0.6f);
 		Assert.Equal("Bye!", Top(second));
+		Assert.Equal(0f, GameObject.Find("GUICommentBar").transform.position.y, 3);
 	}
 	
 	[Theory]
