@@ -678,15 +678,16 @@ public class TalkingHeadDialog : GameScript
         // The backing field, so the entry already started is not rewound.
         __isActive = true;
 
-        // activated model early if next entry does not interrupt this one
-        if (this.entries.Count > 1)
+        // activated model early if next entry does not interrupt this one: it talks on the other side
+        if (this.entries.Count > 1 && this.entries[0].alignment != this.entries[1].alignment)
         {
             this.EnableBubbles(this.entries[1]);
             this.EnableHeads(this.entries[1]);
         }
 
-        // if there are more than one comments and next will interrupt this one
-        if (this.entries.Count > 1)
+        // if there are more than one comments, the next is shown early only when it talks on the
+        // other side; on this side it would interrupt this one
+        if (this.entries.Count > 1 && this.entries[0].alignment != this.entries[1].alignment)
         {
             this.EnableBubbles(this.entries[1]);
             this.EnableHeads(this.entries[1]);

@@ -73,13 +73,15 @@ public class DialogueTests : SceneTest {
 		dialog.entries[0].messageEvent = TalkingHeadDialog.MessageEvent.OnInput;
 		dialog.entries[0].domain = "Tutorial";
 		dialog.entries[0].message = "DidRead";
-		dialog.entries.Add(new TalkingHeadDialog.Entry { typingSpeed = 0.05f, isWaitingForInput = true, dialog = "Go" });
+		dialog.entries.Add(new TalkingHeadDialog.Entry { name = TalkingHeadDialog.Name.gator, typingSpeed = 0.05f, isWaitingForInput = true, dialog = "Go" });
 		var finished = Listen("DialogueControl", "DialogueDidFinish");
 		var read = Listen("Tutorial", "DidRead");
 		Engine.Step();
 		Dispatcher.SendMessage("Dialog_1", "Activate");
 		Engine.Run(0.6f);
 		Assert.Equal("Hi!", Top(dialog));
+		// The next line on the same side does not take over the head while this one shows.
+		Assert.True(dialog.transform.Find("Talker_0/head_britney").gameObject.active);
 		Assert.Empty(read);
 		Click();
 		Assert.Single(read);
