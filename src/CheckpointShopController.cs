@@ -167,7 +167,7 @@ class CheckpointShopController : PlayfieldComponent
 	{
 		if( shopActive && Time.timeScale == 0.0f )
 		{
-			Vector3 screenPos = (Vector3)sub.data[0].Read<Vector2>();
+			Vector3 screenPos = sub.data[0].Read<Vector2>();
 			bool didHitText = false;
 			bool didPurchase = false;
 		

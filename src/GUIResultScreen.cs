@@ -121,7 +121,7 @@ public class GUIResultScreen : GameScript
         // limit of 0 divides by zero and gives infinity or NaN.
         int rewards = -1;
         for (int i = 0; i < limits.Length; ++i)
-            rewards += Mathf.FloorToInt(Mathf.Clamp01((float)score / (float)limits[i]));
+            rewards += Mathf.FloorToInt(Mathf.Clamp01((float)score / limits[i]));
 
         rewardText.text = string.Empty;
 
@@ -137,7 +137,7 @@ public class GUIResultScreen : GameScript
 			if(levelNumber == 16 && chapter == 1)
 			{
 				Transform next = transform.Find("GUIAnchor_NextLevel");
-				if ((bool)next)
+				if (next)
 					next.gameObject.SetActiveRecursively(false);
 			}
 		}
@@ -146,7 +146,7 @@ public class GUIResultScreen : GameScript
 			if(levelNumber == 16 && chapter == 2)
 			{
 				Transform next = transform.Find("GUIAnchor_NextLevel");
-				if ((bool)next)
+				if (next)
 					next.gameObject.SetActiveRecursively(false);
 			}
 		}

@@ -28,7 +28,7 @@ public class GUIScaleByAspectRatio : MonoBehaviour
 
     private void SetScale()
     {
-        float scale = (float)Screen.height / (float)Screen.width;
+        float scale = (float)Screen.height / Screen.width;
         transform.localScale = new Vector3(scale, 1, 1);
     }
 
