@@ -27,8 +27,7 @@ public class GUIProgressionBar : PlayfieldComponent
 
     private void CheckpointChanged(Subscription sub)
     {
-        float newCheckpoint = sub.data[0].Read<float>();
-        checkpointPosition = newCheckpoint;
+        checkpointPosition = sub.data[0].Read<float>();
     }
 
     //-----------------------------------------

@@ -13,10 +13,8 @@ public class GUIToggleButton : GUISendMessageButton {
 	/// Exactly one of the two visuals is shown, matching the state.
 	/// </summary>
 	private void SelectActiveTransform (bool state) {
-		var onActive = state;
-		var onInactive = !state;
-		activeTransform.gameObject.SetActiveRecursively(onActive);
-		inactiveTransform.gameObject.SetActiveRecursively(onInactive);
+		activeTransform.gameObject.SetActiveRecursively(state);
+		inactiveTransform.gameObject.SetActiveRecursively(!state);
 	}
 	
 	void OnEnable () {

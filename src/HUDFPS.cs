@@ -30,8 +30,7 @@ public class HUDFPS : GameScript
         {
 			// Averaged over the frames of one updateInterval.
 			fps = accum/frames;
-			string format = string.Format("{0:F2}",fps);
-	        _fps = format;
+	        _fps = string.Format("{0:F2}",fps);
 			
 			timeleft = updateInterval;
 			accum = 0;

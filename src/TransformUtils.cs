@@ -53,8 +53,7 @@ public static class TransformUtils
 
     public static Vector3 WorldSpaceToScreenSpaceOrthographic(Camera camera, Vector3 point)
     {
-        Vector3 pointLocalSpaceFlippedFacing = (point);
-        Vector3 v = ((-pointLocalSpaceFlippedFacing) - camera.transform.position);
+        Vector3 v = ((-point) - camera.transform.position);
 
         float pixelsPerUnit = (float)Screen.height / (camera.orthographicSize * 2.0f);
         float screenFactor = Screen.height / 2;
