@@ -10,7 +10,7 @@ public class HUDFPS : GameScript
     private float accum = 0;
     private int frames = 0;
     private float timeleft;
-    private string _fps;
+    private string fpsText;
     private float fps;
 	
     void Start()
@@ -30,7 +30,7 @@ public class HUDFPS : GameScript
         {
 			// Averaged over the frames of one updateInterval.
 			fps = accum/frames;
-	        _fps = string.Format("{0:F2}",fps);
+	        fpsText = string.Format("{0:F2}",fps);
 			
 			timeleft = updateInterval;
 			accum = 0;
