@@ -44,7 +44,7 @@ public class Transition : GameScript {
 		base.Start();
 		Subscribe("Transition", "FadeTo", FadeTo);
 		Subscribe("Transition", "FadeToLevelSelectMenu", FadeToLevelSelectMenu);
-		Subscribe("LevelGenerator", "LevelLoadingDidFinish", FadeToLevel_2);
+		Subscribe("LevelGenerator", "LevelLoadingDidFinish", FadeToLoadedLevel);
 		Subscribe("Game", "LevelCleared", FadeToHighScore);
 		Subscribe("Player", "HitEnemy", DelayedFadeToBlack);
 		Subscribe("Game", "LoadLevel", FadeToBlack);
@@ -104,7 +104,7 @@ public class Transition : GameScript {
 		Timer.Add(1.0f, TimedFadeTo);
 	}
 	
-	private void FadeToLevel_2 () {
+	private void FadeToLoadedLevel () {
 		fade.layer = LayerMask.NameToLayer("Fade");
 		amount = 0.0f;
 		time = 0.5f;
