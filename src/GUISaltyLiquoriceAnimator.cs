@@ -37,10 +37,10 @@ public class GUISaltyLiquoriceAnimator : GameScript
     void Update()
     {
         int score = BlackBoard.Read<int>("Player", "Score");
-        int l1 = BlackBoard.Read<int>("Game", "LevelRewardLimit_1");
-        int l2 = BlackBoard.Read<int>("Game", "LevelRewardLimit_2");
-        int l3 = BlackBoard.Read<int>("Game", "LevelRewardLimit_3");
-        int[] rewardLimits = new int[] { l1, l2, l3 };
+        int limit1 = BlackBoard.Read<int>("Game", "LevelRewardLimit_1");
+        int limit2 = BlackBoard.Read<int>("Game", "LevelRewardLimit_2");
+        int limit3 = BlackBoard.Read<int>("Game", "LevelRewardLimit_3");
+        int[] rewardLimits = new int[] { limit1, limit2, limit3 };
 
         float[] rewards = new float[3];
 
