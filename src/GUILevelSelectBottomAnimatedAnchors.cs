@@ -31,18 +31,18 @@ public class GUILevelSelectBottomAnimatedAnchors : GameScript
         if (isPlayingAnimation)
             return;
 
-        float crossfade = BlackBoard.Read<float>("UI", "SwipeScreenPosition");
-        crossfade = -crossfade;
+        float screenDistance = BlackBoard.Read<float>("UI", "SwipeScreenPosition");
+        screenDistance = -screenDistance;
 
         // Distance from the current screen, e.g. position 1.2 on screen 1 gives 0.2, so the anchor
         // sits 2 units low.
-        crossfade = Mathf.Abs(crossfade - currentScreen);
+        screenDistance = Mathf.Abs(screenDistance - currentScreen);
 
         // Clamped so a screen index past the last child reuses the last child.
         int item = Mathf.Min(currentScreen, childs.Length - 1);
         Vector3 position = childs[item].localPosition;
 
-        float bottomPosition = crossfade * -10.0f;
+        float bottomPosition = screenDistance * -10.0f;
         position.y = Mathf.SmoothDamp(
             position.y,
             bottomPosition,
@@ -71,13 +71,13 @@ public class GUILevelSelectBottomAnimatedAnchors : GameScript
 
     private void TimedAnimation()
     {
-        float crossfade = BlackBoard.Read<float>("UI", "SwipeScreenPosition");
-        crossfade = -crossfade;
+        float screenDistance = BlackBoard.Read<float>("UI", "SwipeScreenPosition");
+        screenDistance = -screenDistance;
 
         // do start animation if swiping movement is "done"
-        crossfade = Mathf.Abs(crossfade - currentScreen);
+        screenDistance = Mathf.Abs(screenDistance - currentScreen);
         // Waits until the swipe is within 0.3 of the target screen before animating.
-        if (crossfade > 0.3f)
+        if (screenDistance > 0.3f)
             return;
 
         StartAnimation();
