@@ -64,12 +64,12 @@ public class GUILoadLevelButton : GUIButton
     {
         progression = PersistentStorage.Read<string>(name + "_Progression");
         // Completion is -1 when never played and capped at 3.
-        int completion = Mathf.Min(System.Convert.ToInt32(PlayerPrefsUtils.GetInt("Ch-" + ourChapter + "-Lv-" + ourLevel + "-Completion", -1)), 3);
-        int ch1l16compl     = System.Convert.ToInt32(PlayerPrefsUtils.GetInt("Ch-1-Lv-16-Completion", -1));
-        int lastLoadedChapter = System.Convert.ToInt32(PlayerPrefsUtils.GetInt("LastLoadedChapter", 0));
+        int completion = Mathf.Min(PlayerPrefsUtils.GetInt("Ch-" + ourChapter + "-Lv-" + ourLevel + "-Completion", -1), 3);
+        int ch1l16compl     = PlayerPrefsUtils.GetInt("Ch-1-Lv-16-Completion", -1);
+        int lastLoadedChapter = PlayerPrefsUtils.GetInt("LastLoadedChapter", 0);
         // Key spelling kept as is; it must match wherever it is written.
-        int lastLoadedLevel = System.Convert.ToInt32(PlayerPrefsUtils.GetInt("LastLodadedLevel", 1));
-        int levelCount = System.Convert.ToInt32(PlayerPrefsUtils.GetInt("Ch-" + ourChapter + "-MaxLevel", 1));
+        int lastLoadedLevel = PlayerPrefsUtils.GetInt("LastLodadedLevel", 1);
+        int levelCount = PlayerPrefsUtils.GetInt("Ch-" + ourChapter + "-MaxLevel", 1);
 
         string whichCompletion = "level_played_"+completion;
         // The level equal to the chapter's max unlocked level is shown as the current one.
@@ -133,7 +133,7 @@ public class GUILoadLevelButton : GUIButton
 
     public override void OnButton()
     {
-        int completion = Mathf.Min(System.Convert.ToInt32(PlayerPrefsUtils.GetInt("Ch-" + ourChapter + "-Lv-" + ourLevel + "-Completion", -1)), 3);
+        int completion = Mathf.Min(PlayerPrefsUtils.GetInt("Ch-" + ourChapter + "-Lv-" + ourLevel + "-Completion", -1), 3);
 
         SendMessage("GUIInput", "DisableUntilMessage", new object[] { "UI", "LevelLoadingDidFinish" });
         SendMessage("UI", "LoadLevel", new object[] { ourChapter, ourLevel });
