@@ -110,23 +110,23 @@ public class BritneyExpressions : MonoBehaviour {
 			return EyeDirection.Neutral;
 		}
 		
-		float val = Vector2.Dot(Vector2.up, dir);
+		float dot = Vector2.Dot(Vector2.up, dir);
 		
 		//calculate vertical direction
-		if (Mathf.Abs(val) < 0.25f){
+		if (Mathf.Abs(dot) < 0.25f){
 			outVert = EyeDirection.Neutral;
-		} else if (val > 0) {
+		} else if (dot > 0) {
 			outVert = EyeDirection.Up;
 		} else {
 			outVert = EyeDirection.Down;
 		}
 		
 		//calculate horizontal direction
-		val = Vector2.Dot(Vector2.right, dir);
+		dot = Vector2.Dot(Vector2.right, dir);
 		
-		if (Mathf.Abs(val) < 0.25f){
+		if (Mathf.Abs(dot) < 0.25f){
 			outHor = EyeDirection.Neutral;
-		} else if (val > 0) {
+		} else if (dot > 0) {
 			outHor = EyeDirection.Right;
 		} else {
 			outHor = EyeDirection.Left;
@@ -167,7 +167,7 @@ public class BritneyExpressions : MonoBehaviour {
 			dirIndex = (int) EyeDirection.Neutral;
 		}
 		
-		pupilsAnimator.SetFrame( (int)dirIndex );
+		pupilsAnimator.SetFrame( dirIndex );
 		
 	}
 	
@@ -215,8 +215,8 @@ public class BritneyExpressions : MonoBehaviour {
 		
 		float distanceToObject = float.PositiveInfinity;
 		
-		foreach (string i in lethalObjects){
-			Vector3 objectPosition = BlackBoard.Read<Vector3>(i, "Position");
+		foreach (string boardName in lethalObjects){
+			Vector3 objectPosition = BlackBoard.Read<Vector3>(boardName, "Position");
 			float localDistance = Vector3.Distance(playerPosition, objectPosition);
 			
 			if (localDistance < distanceToObject){
