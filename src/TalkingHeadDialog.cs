@@ -97,7 +97,7 @@ public class TalkingHeadDialog : GameScript
     /// </summary>
     private int currentEntry = -1;
 
-    private bool __isActive;
+    private bool _isActive;
     /// <summary>
     /// Setting this to true rewinds currentEntry to -1, so every activation starts again from the
     /// first entry.
@@ -106,11 +106,11 @@ public class TalkingHeadDialog : GameScript
     {
         get
         {
-            return __isActive;
+            return _isActive;
         }
         set
         {
-            __isActive = value;
+            _isActive = value;
             if (value == true)
             {
                 currentEntry = -1;
@@ -676,7 +676,7 @@ public class TalkingHeadDialog : GameScript
         iTween.MoveTo(this.gameObject, iTween.Hash("x", 0, "easetype", "bounce", "Time", 0.5f, "ignoretimescale", true));
 
         // The backing field, so the entry already started is not rewound.
-        __isActive = true;
+        _isActive = true;
 
         // activated model early if next entry does not interrupt this one: it talks on the other side
         if (this.entries.Count > 1 && this.entries[0].alignment != this.entries[1].alignment)
