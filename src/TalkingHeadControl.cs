@@ -173,10 +173,10 @@ public class TalkingHeadControl : GameScript {
         int rewardLimit2 = BlackBoard.Read<int>("Game", "LevelRewardLimit_2");
         int rewardLimit3 = BlackBoard.Read<int>("Game", "LevelRewardLimit_3");
         int chapter      = BlackBoard.Read<int>("Game", "Chapter");
-        int Level        = BlackBoard.Read<int>("Game", "Level");
+        int level        = BlackBoard.Read<int>("Game", "Level");
 
         // Level dispaly name
-        string levelDisplayName  = chapter.ToString() + "-" + Level.ToString();  
+        string levelDisplayName  = chapter.ToString() + "-" + level.ToString();  
 
         string dialogue = entry.dialogue;
 
