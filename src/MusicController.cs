@@ -39,8 +39,7 @@ public class MusicController : GameScript
 	
 	private void MusicToggle(Subscription subscription)
 	{
-		bool wasOn = subscription.data[0].Read<bool>();
-		musicOn = wasOn;
+		musicOn = subscription.data[0].Read<bool>();
 		PlayerPrefs.SetInt("Settings_MusicOn", musicOn ? 1 : 0);
 		BlackBoard.Write("Settings", "MusicOn", musicOn);
 		
