@@ -230,9 +230,9 @@ public class SoundFXController : GameScript
 		soundBindings.Add(s.hash(), s);
 
 		// One subscription per binding; the callback finds its binding again by the same key.
-		foreach(SoundEffectBinding i in soundBindings.Values)
+		foreach(SoundEffectBinding binding in soundBindings.Values)
 		{
-			Subscribe(i.messageDomain, i.messageName, SoundEffectEventCallback);
+			Subscribe(binding.messageDomain, binding.messageName, SoundEffectEventCallback);
 		}
 		
 		Subscribe("Settings", "SetSoundFX", SFXToggle);
@@ -253,8 +253,7 @@ public class SoundFXController : GameScript
 	
 	private void SFXToggle (Subscription subscription)
 	{
-		bool enabled = subscription.data[0].Read<bool>();
-		soundFXOn = enabled;
+		soundFXOn = subscription.data[0].Read<bool>();
 		PlayerPrefs.SetInt("Settings_SFXOn", soundFXOn ? 1 : 0);
 		BlackBoard.Write("Settings", "SFXOn", soundFXOn);
 	}
