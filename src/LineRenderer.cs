@@ -73,7 +73,7 @@ public class LineRenderer : GameScript
             (material == LineMaterial.Rail) ? this.railMaterial :
             (material == LineMaterial.Wire) ? this.wireMaterial :
             (material == LineMaterial.Rope) ? this.ropeMaterial :
-            (Material)null;
+            null;
         float width = subscription.data[3].Read<float>();
 
         VectorLine line = new VectorLine(
@@ -99,7 +99,7 @@ public class LineRenderer : GameScript
             (material == LineMaterial.Rail) ? this.railMaterial :
             (material == LineMaterial.Wire) ? this.wireMaterial :
             (material == LineMaterial.Rope) ? this.ropeMaterial :
-            (Material)null;
+            null;
 
         // Both ends start at zero and are filled in by the next Update. The width is fixed at 0.1.
         newLineBB.line = new VectorLine(
