@@ -26,7 +26,7 @@ class ParticleUVToColor : GameScript
     {
         if (!particleEmitter) return;
         int index = 0;
-        int indey = 0;
+        int row = 0;
 
         Particle[] particles = particleEmitter.particles;
         // Grid size comes from the material tiling, e.g. a scale of 0.25 gives 4 columns.
@@ -38,14 +38,14 @@ class ParticleUVToColor : GameScript
             Color particleColor = particles[i].color;
 
             particles[i].color = new Color(index % columns * textureScale.x, 
-                                            indey % rows * textureScale.y,
+                                            row % rows * textureScale.y,
                                             Time.realtimeSinceStartup,
                                             particleColor.a);
 
             index++;
-            // indey moves down one row each time index completes a row. With 4 columns, particles
+            // row moves down one each time index completes a row. With 4 columns, particles
             // 0-3 are row 0 and 4-7 are row 1.
-            indey += (index % columns == 0) ? 1 : 0;
+            row += (index % columns == 0) ? 1 : 0;
         }
         particleEmitter.particles = particles;
     }
