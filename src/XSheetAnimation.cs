@@ -110,10 +110,10 @@ public class XSheetAnimationClip
     /// </summary>
     void CalculateMissingFrames()
     {
-        List<XSheetAnimationFrame> tmp = new List<XSheetAnimationFrame>();
+        List<XSheetAnimationFrame> filledFrames = new List<XSheetAnimationFrame>();
         for (int i = 0; i < frames.Length - 1; i++)
         {
-            tmp.Add(frames[i]);
+            filledFrames.Add(frames[i]);
 
             int nextFrame = i + 1;
 
@@ -126,23 +126,21 @@ public class XSheetAnimationClip
 
                 int keyframeStart = (frames[i].keyframeStart + (j + 1));
                 keyframeStart = Mathf.Clamp(keyframeStart, frames[i].keyframeStart, frames[i].keyframeEnd);
-                int keyframe = keyframeStart;
-
                 int keyframeEnd = keyframeStart;
 
                 int[] indexes = frames[i].indexes;
 
 
-                tmp.Add(new XSheetAnimationFrame(frameNumber, keyframe, keyframeEnd, indexes));
+                filledFrames.Add(new XSheetAnimationFrame(frameNumber, keyframeStart, keyframeEnd, indexes));
             }
 
 
         }
         if (frames.Length > 0)
         {
-            tmp.Add(frames[frames.Length - 1]);
+            filledFrames.Add(frames[frames.Length - 1]);
         }
-        frames = tmp.ToArray();
+        frames = filledFrames.ToArray();
     }
 }
 
@@ -230,7 +228,7 @@ public class XSheetAnimation : MonoBehaviour
         }
 
 
-        int l = xSheetAnimation.frames.Length;
+        int frameCount = xSheetAnimation.frames.Length;
 
         int nextFrame = CalculateNextFrame();
 
@@ -247,7 +245,7 @@ public class XSheetAnimation : MonoBehaviour
             case WrapMode.Once:
                 // Stops once the index runs past the last frame, leaving the last applied frame on
                 // screen; Default plays as Once, the Animation component's default.
-                if (nextFrame >= l)
+                if (nextFrame >= frameCount)
                 {
                     isPlaying = false;
                     return;
@@ -256,26 +254,26 @@ public class XSheetAnimation : MonoBehaviour
                 break;
             case WrapMode.ClampForever:
                 // Holds the last frame and keeps playing.
-                nextFrame = Mathf.Min(nextFrame, l - 1);
+                nextFrame = Mathf.Min(nextFrame, frameCount - 1);
 
                 break;
             case WrapMode.Loop:
 
                 // currentFrame keeps growing; only the index wraps. With 8 frames, 11.3 plays
                 // frame 3.
-                nextFrame = nextFrame % l;
+                nextFrame = nextFrame % frameCount;
 
                 break;
             case WrapMode.PingPong:
 
 
-                // Turns at the ends: reaching l plays l - 1 and runs backward; reaching 0 runs
-                // forward again.
-                if (!isPong && nextFrame == l)
+                // Turns at the ends: reaching frameCount plays frameCount - 1 and runs backward;
+                // reaching 0 runs forward again.
+                if (!isPong && nextFrame == frameCount)
                 {
                     isPong = true;
 
-                    currentFrame = l - 1;
+                    currentFrame = frameCount - 1;
 
                     nextFrame = (int)currentFrame;
                 }
@@ -333,9 +331,7 @@ public class XSheetAnimation : MonoBehaviour
         // index changes every second call.
         currentFrame += sign * (xSheetAnimation.frameRate / 60.0f);
 
-        int index = (int)currentFrame;
-
-        return index;
+        return (int)currentFrame;
     }
 
     public void Play(string name)
