@@ -83,7 +83,7 @@ public class UVSpriteAnimator
     {
 
 
-        int column = 0;
+        int uvIndex = 0;
        // Columns per row come from 1 / size.x. Frame 5 with size (0.25, -0.25): 4 columns, column
        // 1, row 1, offset (0.25, -0.25).
        offset.x = size.x * (frameNumber % (int)(1.0f / size.x));
@@ -91,9 +91,9 @@ public class UVSpriteAnimator
         verticalIndex = Mathf.FloorToInt(frameNumber / (int)(1.0f / size.x));
         offset.y = size.y * verticalIndex;
 
-        for (column = 0; column < length; column++)
+        for (uvIndex = 0; uvIndex < length; uvIndex++)
         {
-            uvs[column] = uvsOriginal[column] + offset;
+            uvs[uvIndex] = uvsOriginal[uvIndex] + offset;
         }
 
         mesh.uv = uvs;
