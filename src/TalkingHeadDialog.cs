@@ -261,18 +261,16 @@ public class TalkingHeadDialog : GameScript
             // the orthographic size is 7.5.
             this.camera.orthographicSize = h;
 
-            float diff = h;
-
             // set anchors
             Vector3 pos = this.originalTopAnchor;
             // Shifts the top portrait by the change in half-height so it keeps its distance from
             // the screen edge. At size 7.5, y becomes 5.1 + 2.5 = 7.6.
-            pos.y = pos.y - (5 - diff);
+            pos.y = pos.y - (5 - h);
             this.transform.Find("Talker_0").localPosition = pos;
 
             pos = this.originalBottomAnchor;
             // Mirror of the top anchor: at size 7.5, y becomes -5.1 - 2.5 = -7.6.
-            pos.y = pos.y + (5 - diff);
+            pos.y = pos.y + (5 - h);
             this.transform.Find("Talker_1").localPosition = pos;
 
             // The vertical offset is 0.08 times the aspect ratio, e.g. 0.053 at aspect 0.667.
