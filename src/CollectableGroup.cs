@@ -39,9 +39,9 @@ public class CollectableGroup : GameScript
 	
 	void CollectionCallback(Subscription subscription){
 		// The domain of the message is the collected child's name.
-		string name = subscription.domain;
-		if (uncollected.Contains(name)){
-			uncollected.Remove(name);
+		string childName = subscription.domain;
+		if (uncollected.Contains(childName)){
+			uncollected.Remove(childName);
 		}
 		
 		// collectionCompleted stops the bonus from being awarded twice.

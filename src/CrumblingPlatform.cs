@@ -124,10 +124,10 @@ class CrumblingPlatform : PlayfieldComponent
 
     void RopeHit(Subscription sub)
     {
-        string name = sub.data[0].Read<string>();
+        string ropeName = sub.data[0].Read<string>();
         connectedRopes++;
         isHit = true;
-        connectedRope = name;
+        connectedRope = ropeName;
         // The timer is infinite only until the first hit; later hits resume the countdown instead
         // of restarting it.
         if (crumbleTimer == float.PositiveInfinity)

@@ -96,10 +96,10 @@ class FallingPlatform : PlayfieldComponent
 
     void RopeHit(Subscription sub)
     {
-        string name = sub.data[0].Read<string>();
+        string ropeName = sub.data[0].Read<string>();
         connectedRopes++;
         isHit = true;
-        connectedRope = name;
+        connectedRope = ropeName;
     }
 
     void ReleaseRope()
