@@ -55,16 +55,16 @@ public class BalloonEnemy : PlayfieldComponent
 	private Vector3 rewardSpawnPosition = Vector3.zero;
 	private DropList	dropList;
 	
-	private void SetOtherMovementComponents(bool flag)
+	private void SetOtherMovementComponents(bool isEnabled)
 	{
 		PlayfieldComponent c = GetComponent<MoveAlongPath>();
-		if (c != null) {c.enabled = flag;}
+		if (c != null) {c.enabled = isEnabled;}
 		
 		c = GetComponent<MoveTowardsPlayer>();
-		if (c != null) {c.enabled = flag;}
+		if (c != null) {c.enabled = isEnabled;}
 		
 		c = GetComponent<PerimeterDefenceEnemy>();
-		if (c != null) {c.enabled = flag;}
+		if (c != null) {c.enabled = isEnabled;}
 	}
 	
 	/// <summary>
