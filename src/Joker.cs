@@ -9,7 +9,7 @@ public class Joker : GameScript {
     /// Starts at -1 so the first cue activates Dialog_0. That first cue also deactivates
     /// "Dialog_-1".
     /// </summary>
-    private int i = -1;
+    private int dialogIndex = -1;
 
     private void Start() {
         // Script init
@@ -22,10 +22,10 @@ public class Joker : GameScript {
     private void Tsih() {
 
         // Deactivate other dialogue
-        SendMessage("Dialog_" + i, "Deactivate");
+        SendMessage("Dialog_" + dialogIndex, "Deactivate");
 
         // Start new dialoge
-        i++;
-        SendMessage("Dialog_" + i, "Activate");
+        dialogIndex++;
+        SendMessage("Dialog_" + dialogIndex, "Activate");
     }
 }
