@@ -71,7 +71,7 @@ public class PrefabInstantiateController : GameScript
 			// pair may appear only once.
 			prefabsHashtable.Add(binding.objectName, binding.prefab);
 			prefabBindingsHashtable.Add(binding.hash(), binding);
-			Subscription sub = Subscribe(binding.messageDomain, binding.messageName, PrefabInstantiateEventCallback);
+			Subscribe(binding.messageDomain, binding.messageName, PrefabInstantiateEventCallback);
 		}
 	}
 	
@@ -110,7 +110,7 @@ public class PrefabInstantiateController : GameScript
 			position = BlackBoard.Read<Vector3>(binding.messageDomain, "Position");
 			break;
 		case PrefabBinding.PositionDataType.MessageVector2:
-			position = (Vector3)sub.data[0].Read<Vector2>();
+			position = sub.data[0].Read<Vector2>();
 			break;
 		case PrefabBinding.PositionDataType.MessageVector3:
 			position = sub.data[0].Read<Vector3>();
