@@ -93,8 +93,6 @@ public class Collectable : PlayfieldComponent
 				attractionRange = BlackBoard.Read<float>("Player", "CollectableAttractionRange");
 			}
 			Vector3 playerPosition = BlackBoard.Read<Vector3>("Player", "Position");
-			float speed = 0f;
-	
 			float distance = Vector3.Distance(ourTransform.position, playerPosition);
 			if (distance < attractionRange){
 				isPlayerInRange = true;	

@@ -104,8 +104,6 @@ public class DropList  : MonoBehaviour
 	
 	public void PresentReward(Vector3 present_position)
 	{    
-    	Vector3 		baseposition = transform.position;
-		
 		if (rewardInstance != null){
 			rewardInstance.transform.localPosition = Vector3.zero;
 			rewardInstance.SetActiveRecursively(true);

@@ -84,7 +84,6 @@ class LinearMovement : PlayfieldComponent
     {
         RaycastHit hit;
         float magnitude = speed * Time.deltaTime;
-        Vector3 delta = ourTransform.position + direction * magnitude;
 
         // Casts only as far as this frame's step, so it bounces just before an obstacle would be
         // passed.
