@@ -10,10 +10,10 @@ public class DropList  : MonoBehaviour
 	[System.Serializable]
 	public class LootListEntry
 	{
-		public LootListEntry(GameObject prefab, float dropchance)
+		public LootListEntry(GameObject prefab, float dropChance)
 		{
 			this.prefab = prefab;
-			this.dropChance = dropchance;
+			this.dropChance = dropChance;
 		}
 		
 		public GameObject prefab;
@@ -102,12 +102,12 @@ public class DropList  : MonoBehaviour
 		Dispatcher.SendMessage(name, "RewardWasCollected", new object[]{hasBeenDestroyed});
 	}
 	
-	public void PresentReward(Vector3 present_position)
+	public void PresentReward(Vector3 presentPosition)
 	{    
 		if (rewardInstance != null){
 			rewardInstance.transform.localPosition = Vector3.zero;
 			rewardInstance.SetActiveRecursively(true);
-			rewardInstance.transform.localPosition = present_position - transform.position;
+			rewardInstance.transform.localPosition = presentPosition - transform.position;
             float rotateFactor = Random.Range(3f,6f) * RandomUtils.RandomSign();
             rewardInstance.transform.localRotation = Quaternion.AngleAxis(rotateFactor, Vector3.forward);
 		}
