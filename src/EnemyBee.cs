@@ -55,8 +55,7 @@ public class EnemyBee : PlayfieldComponent {
 		// Direction uses the previous frame's target, and the sprite faces it by turning 180
 		// degrees about y.
 		Vector3 targetPositionDir = (targetPosition - ourTransform.position).normalized;
-		float x = targetPositionDir.x;
-		Vector3 euler = new Vector3(0.0f, x < 0 ? 0 : 180, 0.0f);
+		Vector3 euler = new Vector3(0.0f, targetPositionDir.x < 0 ? 0 : 180, 0.0f);
 		ourTransform.eulerAngles = euler;
 		
 		if(targetName == string.Empty)

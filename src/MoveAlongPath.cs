@@ -145,9 +145,7 @@ public class MoveAlongPath : PlayfieldComponent
         // equals it exactly.
         int node = GetTargetNode();
 
-        Vector3 newPos = Vector3.MoveTowards(transform.position, points[node], speed * Time.deltaTime);
-
-        transform.position = newPos;
+        transform.position = Vector3.MoveTowards(transform.position, points[node], speed * Time.deltaTime);
     }
 
     int GetTargetNode()
