@@ -112,10 +112,10 @@ public class Attractor : PlayfieldComponent
     /// Range is measured against the other attractor's range, not this one's, so each side decides
     /// how far its own pull reaches.
     /// </summary>
-    bool InRangeOfAttractor(AttractorState other, out float dist_ret)
+    bool InRangeOfAttractor(AttractorState other, out float distance)
     {
         float dist = Vector3.Distance(ourTransform.position, other.position);
-        dist_ret = dist;
+        distance = dist;
         return dist <= other.attractionRange;
     }
 
@@ -125,11 +125,11 @@ public class Attractor : PlayfieldComponent
         return InRangeOfAttractor(other, out dist);
     }
 
-    void SendUpdateMessage(string domain, string msg_name)
+    void SendUpdateMessage(string domain, string messageName)
     {
         // The argument order here must match the reads in the AttractorState constructor.
         announcedPosition = ourTransform.position;
-        SendMessage(domain, msg_name, name, (int)polarity, attractionRange, attractionStrength, ourTransform.position);
+        SendMessage(domain, messageName, name, (int)polarity, attractionRange, attractionStrength, ourTransform.position);
     }
 
     /// <summary>
