@@ -13,7 +13,7 @@ public class TouchablePlatform : PlayfieldComponent {
   
   Vector3     originalPosition;
   Vector3     railLimitPosition;
-  Vector3     circlularRailOrigin;
+  Vector3     circularRailOrigin;
   bool        isBeingDragged;
 
 
@@ -41,7 +41,7 @@ public class TouchablePlatform : PlayfieldComponent {
     // puts it on the other side, e.g. -4 on a vertical rail gives an end 4 below.
     railLimitPosition = originalPosition + railLimitVector;
     // The circle centre is movementRadius along the direction, so the start lies on the circle.
-    circlularRailOrigin = originalPosition + radiusDirection.normalized * movementRadius;
+    circularRailOrigin = originalPosition + radiusDirection.normalized * movementRadius;
 
     radiusDirection = radiusDirection.normalized;
 
@@ -86,8 +86,8 @@ public class TouchablePlatform : PlayfieldComponent {
       case (ManipulationLimitMode.RadiusOnly): // if we are locked to radius... snaps it in
         // Every drag point is projected onto the circle, so the platform can never sit inside or
         // outside it; a point at the centre normalizes to zero and lands on the centre.
-        Vector3 dir = (point - circlularRailOrigin).normalized;
-        point = circlularRailOrigin + dir * movementRadius;
+        Vector3 dir = (point - circularRailOrigin).normalized;
+        point = circularRailOrigin + dir * movementRadius;
         isValid = true;
         break;
       case (ManipulationLimitMode.RailHorizontal):
