@@ -12,21 +12,21 @@ public class MissedRope : PlayfieldComponent {
 		Vector2 endPos = subscription.data[1].Read<Vector2>();
 		// Only endPos is halved, so endPos reads as an offset from pos and the marker sits at its
 		// midpoint.
-		transform.position = (Vector3)(pos + endPos / 2);
+		transform.position = pos + endPos / 2;
 		
 		Vector3 newscale = transform.localScale;
 		// The mesh is stretched along z to the length of the missed throw.
 		newscale.z = endPos.magnitude;
 		transform.localScale = newscale;
 		
-		transform.rotation = Quaternion.LookRotation((Vector3)(endPos));
-		((MeshRenderer)GetComponent<MeshRenderer>()).enabled = true;
+		transform.rotation = Quaternion.LookRotation(endPos);
+		GetComponent<MeshRenderer>().enabled = true;
 		
 		// The marker only stays visible for 0.1 seconds.
 		Timer.Add(0.1f, Destroy);
 	}
 	
 	void Destroy() {
-		((MeshRenderer)GetComponent<MeshRenderer>()).enabled = false;
+		GetComponent<MeshRenderer>().enabled = false;
 	}
 }
