@@ -4,10 +4,10 @@ public class MissedRope : PlayfieldComponent {
 	// Use this for initialization
 	void Start () {
 		base.Start();
-		Subscribe("Rope", "RopeDidMiss", Instantiate);
+		Subscribe("Rope", "RopeDidMiss", Show);
 	}
 	
-	void Instantiate(Subscription subscription) {
+	void Show(Subscription subscription) {
 		Vector2 pos = subscription.data[0].Read<Vector2>();
 		Vector2 endPos = subscription.data[1].Read<Vector2>();
 		// Only endPos is halved, so endPos reads as an offset from pos and the marker sits at its
@@ -23,10 +23,10 @@ public class MissedRope : PlayfieldComponent {
 		GetComponent<MeshRenderer>().enabled = true;
 		
 		// The marker only stays visible for 0.1 seconds.
-		Timer.Add(0.1f, Destroy);
+		Timer.Add(0.1f, Hide);
 	}
 	
-	void Destroy() {
+	void Hide() {
 		GetComponent<MeshRenderer>().enabled = false;
 	}
 }
