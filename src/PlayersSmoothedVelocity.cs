@@ -2,8 +2,8 @@ using UnityEngine;
 
 public class PlayersSmoothedVelocity : PlayfieldComponent
 {
-	float v;
-	float x;
+	float smoothingVelocity;
+	float smoothedVelocityX;
 
 	void Start () {
 		base.Start();
@@ -15,9 +15,9 @@ public class PlayersSmoothedVelocity : PlayfieldComponent
 		Vector3 velocity = BlackBoard.Read<Vector3>("Player", "Velocity");
 
 		// Smoothed over about 2 s, then clamped so the trailing offset stays within 3 units.
-		x = Mathf.SmoothDamp(x, velocity.x, ref v, 2f);
-		x = Mathf.Clamp(x, -3f, 3f);
-		position += new Vector3(-x, -3f, 0f);
+		smoothedVelocityX = Mathf.SmoothDamp(smoothedVelocityX, velocity.x, ref smoothingVelocity, 2f);
+		smoothedVelocityX = Mathf.Clamp(smoothedVelocityX, -3f, 3f);
+		position += new Vector3(-smoothedVelocityX, -3f, 0f);
 		transform.position = position;
 	}
 }
