@@ -9,7 +9,7 @@ public class SetRotationFromDirection : PlayfieldComponent
 	public float maxAngleDelta = 100.0f;
 	float angle;
 	Vector3 originalEulers;
-	Vector3 d;
+	Vector3 direction;
 	float previousAngle = 0.0f;
 
 	void Start () 
@@ -20,13 +20,13 @@ public class SetRotationFromDirection : PlayfieldComponent
 
 	void Update () 
 	{
-		Vector3 f = BlackBoard.Read<Vector3>(from, "Position");
-		Vector3 t = BlackBoard.Read<Vector3>(to, "Position");
+		Vector3 fromPosition = BlackBoard.Read<Vector3>(from, "Position");
+		Vector3 toPosition = BlackBoard.Read<Vector3>(to, "Position");
 
-		d = t-f;
+		direction = toPosition-fromPosition;
 		// A 90° angle between axis and direction gives 0; 70° gives +20, which is then clamped to
 		// ±angleLimit.
-		angle = -(Vector3.Angle(axis, d) - 90.0f);
+		angle = -(Vector3.Angle(axis, direction) - 90.0f);
 		angle = Mathf.Clamp(angle, -angleLimit, angleLimit);
 
 		//Limit Speed
