@@ -243,9 +243,7 @@ public class Rope : PlayfieldComponent {
 		base.Start();
 		
 		connectionSource = ourTransform;
-		Transform collectTransformInput = (GameObject.Instantiate(Resources.Load("ConnectionTarget"), connectionSource.position, Quaternion.identity) as GameObject).transform;
-		
-		connectionTarget = collectTransformInput;
+		connectionTarget = (GameObject.Instantiate(Resources.Load("ConnectionTarget"), connectionSource.position, Quaternion.identity) as GameObject).transform;
 
 		connectionSourceJoint = connectionSource.GetComponent<SpringJoint>();
 		connectionTargetJoint = connectionTarget.GetComponent<HingeJoint>(); // has to be a hinge to connect a rigidbody to kinematic
