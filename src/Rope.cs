@@ -503,7 +503,7 @@ public class Rope : PlayfieldComponent {
 		return result;
 	}
 	
-	void ThrowRopeToObjectActual(string o_name, bool ignoreWalls)
+	void ThrowRopeToObjectActual(string targetName, bool ignoreWalls)
 	{
 		if(isDisabled) return;
 
@@ -511,13 +511,13 @@ public class Rope : PlayfieldComponent {
 		// "innocent bystander" (when bool == true)
 		bool didHitRopable = true; 
 	
-		Vector3 ownPosition    = BlackBoard.Read<Vector3>(o_name, "Position");
+		Vector3 targetPosition    = BlackBoard.Read<Vector3>(targetName, "Position");
 		Vector3 connectionPosition = connectionSource.position;
 		
-		List<RaycastHit> hits2 = null;
+		List<RaycastHit> geometryHits = null;
 		// Collects up to 10 playfield objects along the line; only the last one in the chain is
 		// tried as the attachment.
-		List<RaycastHit> hits  = GetObjectsBetween(connectionPosition, ownPosition, 10, 1 << LayerMask.NameToLayer("Playfield"));
+		List<RaycastHit> hits  = GetObjectsBetween(connectionPosition, targetPosition, 10, 1 << LayerMask.NameToLayer("Playfield"));
 
 		GameObject lastHitObject = null;
 		if(hits.Count > 0) {
@@ -525,13 +525,13 @@ public class Rope : PlayfieldComponent {
 			// Clear hits due to (defacto) range
 			lastHitObject = hits[hits.Count - 1].transform.gameObject;
 			
-			hits2  = GetObjectsBetween(connectionPosition, lastHitObject.transform.position, 10, 1 << LayerMask.NameToLayer("LevelGeometry"));
+			geometryHits  = GetObjectsBetween(connectionPosition, lastHitObject.transform.position, 10, 1 << LayerMask.NameToLayer("LevelGeometry"));
 		}
 		
 		
 		// The rope attaches only when no level geometry lies between the source and that last
 		// object.
-		if(hits2 != null && hits2.Count == 0)
+		if(geometryHits != null && geometryHits.Count == 0)
 		{
 			if(lastHitObject != null)
 			{
@@ -544,23 +544,23 @@ public class Rope : PlayfieldComponent {
 				
 			}
 		}
-		else if(hits2 != null)
+		else if(geometryHits != null)
 		{
 			// Reports the first level geometry hit together with its contact point.
-			SendMessage(this.name, "RopeThrowIntersectedGeometry", new object[] { hits2[0].transform.gameObject.name, hits2[0].point } );
+			SendMessage(this.name, "RopeThrowIntersectedGeometry", new object[] { geometryHits[0].transform.gameObject.name, geometryHits[0].point } );
 		}
 		
 		if(didHitRopable) {
 			// Send message for a fail (send attempted throw direction)
-			SendMessage("Rope", "RopeDidMiss", (Vector2)connectionSource.position, (Vector2)(ownPosition - connectionSource.position));
+			SendMessage("Rope", "RopeDidMiss", (Vector2)connectionSource.position, (Vector2)(targetPosition - connectionSource.position));
 		}
 	}
 	
-	void ThrowRopeToObjectActual_(string o_name, bool ignoreWalls)
+	void ThrowRopeToObjectActual_(string targetName, bool ignoreWalls)
 	{
 		if(isDisabled) return;
 		
-		Vector3 ownPosition = BlackBoard.Read<Vector3>(o_name, "Position");
+		Vector3 targetPosition = BlackBoard.Read<Vector3>(targetName, "Position");
 		
 		// Raycast from the shoulders to the position of the target
 		Vector3 linecastStartPoint = connectionSource.position;
@@ -583,7 +583,7 @@ public class Rope : PlayfieldComponent {
 		
 		while(linecastTargetCounter < linecastTargetMax)
 		{
-			var ray = new Ray(linecastStartPoint, ownPosition - linecastStartPoint);
+			var ray = new Ray(linecastStartPoint, targetPosition - linecastStartPoint);
 			
 			RaycastHit hit;
 			// Only playfield objects within 60 units of the source can be hit.
@@ -592,7 +592,7 @@ public class Rope : PlayfieldComponent {
 				
 				objectHit = hit.transform.name;
 				
-				if(objectHit != o_name)
+				if(objectHit != targetName)
 				{
 					linecastStartPoint = hit.transform.position;
 
@@ -614,7 +614,7 @@ public class Rope : PlayfieldComponent {
 					}
 					
 					// We hit our intended target, but first we should check level geometry
-					if(ignoreWalls == false && Physics.Linecast(ownPosition, connectionSource.position, 1 << LayerMask.NameToLayer("LevelGeometry"))) 
+					if(ignoreWalls == false && Physics.Linecast(targetPosition, connectionSource.position, 1 << LayerMask.NameToLayer("LevelGeometry"))) 
 					{
 						
 						if(firstBlockingObject.Length > 0)
@@ -637,14 +637,14 @@ public class Rope : PlayfieldComponent {
 				
 			} else {
 				// Send message for a fail (send attempted throw direction)
-				SendMessage("Rope", "RopeDidMiss", (Vector2)connectionSource.position, (Vector2)(ownPosition - connectionSource.position));
+				SendMessage("Rope", "RopeDidMiss", (Vector2)connectionSource.position, (Vector2)(targetPosition - connectionSource.position));
 				break;
 			}
 			
 		}
 		
 		if(linecastTargetCounter == linecastTargetMax) {
-			SendMessage("Rope", "RopeDidMiss", (Vector2)connectionSource.position, (Vector2)(ownPosition - connectionSource.position));
+			SendMessage("Rope", "RopeDidMiss", (Vector2)connectionSource.position, (Vector2)(targetPosition - connectionSource.position));
 		}
 	}
 
