@@ -415,8 +415,8 @@ public class Rope : PlayfieldComponent {
 		
 		string target_name = subscription.data[0].Read<string>();
 		
-		bool target = BlackBoard.Read<bool>(target_name, "IsRopable");
-		if(target) {
+		bool isRopable = BlackBoard.Read<bool>(target_name, "IsRopable");
+		if(isRopable) {
 			ThrowRopeToObjectActual(target_name, false);
 		}
 	}
@@ -535,9 +535,9 @@ public class Rope : PlayfieldComponent {
 		{
 			if(lastHitObject != null)
 			{
-				bool target = BlackBoard.Read<bool>(lastHitObject.name, "IsRopable");
+				bool isRopable = BlackBoard.Read<bool>(lastHitObject.name, "IsRopable");
 				
-				if(target) {
+				if(isRopable) {
 					ConnectRopeToObject(lastHitObject);
 					didHitRopable = false;
 				}
@@ -627,9 +627,9 @@ public class Rope : PlayfieldComponent {
 						}
 					}
 					
-					bool target = BlackBoard.Read<bool>(objectHit, "IsRopable");				
+					bool isRopable = BlackBoard.Read<bool>(objectHit, "IsRopable");				
 					
-					if(target) {
+					if(isRopable) {
 						ConnectRopeToObject(hit.transform.gameObject);
 						break;
 					}
@@ -670,9 +670,9 @@ public class Rope : PlayfieldComponent {
 				return;
 			}
 			
-			bool target = BlackBoard.Read<bool>(hit_name, "IsRopable");				
+			bool isRopable = BlackBoard.Read<bool>(hit_name, "IsRopable");				
 			
-			if(target) {
+			if(isRopable) {
 				ConnectRopeToObject(hit.transform.gameObject);
 			}
 		
