@@ -435,10 +435,8 @@ public class Rope : PlayfieldComponent {
 		if(subscription.data.Length > 2)
 			canFallback = subscription.data[2].Read<bool>();
 		
-		string fallbackPosition = previousTargetName;
-		
 		// Passing this.name as the ignored board keeps the rope from choosing its own owner.
-		nearestName = GetNearestConnectableForPosition(ourTransform.position, maxRange, connectionDirectionBias, direction, this.name, fallbackPosition, canFallback);
+		nearestName = GetNearestConnectableForPosition(ourTransform.position, maxRange, connectionDirectionBias, direction, this.name, previousTargetName, canFallback);
 		
 		if(nearestName != string.Empty) {
 			// When the chosen name is the previous target and fallback is allowed, no throw is
