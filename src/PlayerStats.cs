@@ -209,10 +209,10 @@ public class PlayerStats : PlayfieldComponent {
       ourTransform.position = pos;
     }
     
-    Vector3 v3posV = Camera.main.WorldToViewportPoint(ourTransform.position);
+    Vector3 viewportPosition = Camera.main.WorldToViewportPoint(ourTransform.position);
     // Falling below the bottom of the camera view counts as a hit. The fire and scroll messages
     // are sent every frame the player stays below.
-    if ( v3posV.y < 0 ) {
+    if ( viewportPosition.y < 0 ) {
       if (isAlive)
         this.SendMessage("Player", "HitEnemy");
       
@@ -227,7 +227,7 @@ public class PlayerStats : PlayfieldComponent {
       rigidbody.velocity = new Vector3(0, Mathf.Min(rigidbody.velocity.y, -3f), 0);
 
       // The feather revive only fires once the dying player is close to the bottom of the view.
-      if ( isFeatherBonusCollected && v3posV.y < 0.1f ) {
+      if ( isFeatherBonusCollected && viewportPosition.y < 0.1f ) {
         ActivateFeatherBonus();
       }
       return;
