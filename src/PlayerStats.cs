@@ -522,8 +522,8 @@ public class PlayerStats : PlayfieldComponent {
   }
   
   void DisplayHitAtLocation(Vector3 pos) {
-    GameObject    null_state = Instantiate(hitPrefab) as GameObject;
-    null_state.transform.position = pos;
+    GameObject    hitInstance = Instantiate(hitPrefab) as GameObject;
+    hitInstance.transform.position = pos;
   }
   
   void ActivateParticles () {
