@@ -388,33 +388,33 @@ public class PlayerStats : PlayfieldComponent {
   int ModifyAttribute (string attribute, AttributeModifierType mod_type, float modifier, float duration) {
     if (attributeModifiers == null) return -1;
     
-    int removeIndex = 0;
-    bool existingIndex = false;
+    int slotIndex = 0;
+    bool reuseExpiredSlot = false;
     // Finds the first expired slot to reuse; the list only grows when every entry is active.
-    for (removeIndex=0; removeIndex<attributeModifiers.Count; removeIndex++) {
-      if (attributeModifiers[removeIndex].hasExpired) {
-        existingIndex = true;
+    for (slotIndex=0; slotIndex<attributeModifiers.Count; slotIndex++) {
+      if (attributeModifiers[slotIndex].hasExpired) {
+        reuseExpiredSlot = true;
         break;
       }
     }
     
     AttributeChange change;
-    if (!existingIndex) {
+    if (!reuseExpiredSlot) {
       //This is a brand new element
       change = new AttributeChange(attribute, mod_type, modifier, duration);
       attributeModifiers.Add(change);
-      removeIndex = attributeModifiers.Count - 1;
+      slotIndex = attributeModifiers.Count - 1;
     }
     else {
       //We're reusing an expired element
-      change = attributeModifiers[removeIndex];
+      change = attributeModifiers[slotIndex];
       change.SetValues(attribute, mod_type, modifier, duration);
     }
     
     // Only moves the next expiry earlier; a later expiry is picked up by the next pass.
     if (change.expiryTime < nextExpiryTime) {
       nextExpiryTime = change.expiryTime;
-      nextExpiryIndex = removeIndex;
+      nextExpiryIndex = slotIndex;
     }
     
     // Must be set here, since reused slots arrive with hasExpired true and SetValues does not
@@ -422,14 +422,14 @@ public class PlayerStats : PlayfieldComponent {
     change.hasExpired = false;
     
     // AttributeChange is a struct, so the changed copy has to be written back into the list.
-    attributeModifiers[removeIndex] = change;
+    attributeModifiers[slotIndex] = change;
     
     if (baseAttributes.ContainsKey(change.attribute)) {
       this.SendMessage("Player", "AttributeDidChange", change.attribute, ValueWithAttributeChanges(change.attribute, (float) baseAttributes[change.attribute]));
     }    
     
     // Callers receive the slot index; it stays stable because slots are never removed.
-    return removeIndex;
+    return slotIndex;
   }
 
   void RegisterBaseAttributeValue(Subscription sub) {
