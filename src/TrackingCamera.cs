@@ -125,9 +125,9 @@ public class TrackingCamera : GameScript
 	
 	private void SetMaximumHeightFromBlackboard()
 	{
-		int offset = BlackBoard.Read<int>("Game", "LevelPositionOffset");
+		int levelPositionOffset = BlackBoard.Read<int>("Game", "LevelPositionOffset");
 		// For example, a level offset of 40 with the default -5 gives a maximum height of 35.
-		maxHeight = offset + levelHeightOffset;
+		maxHeight = levelPositionOffset + levelHeightOffset;
 	}
 
 	private void SetScrollVector(Subscription sub)
