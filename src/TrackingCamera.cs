@@ -132,8 +132,7 @@ public class TrackingCamera : GameScript
 
 	private void SetScrollVector(Subscription sub)
 	{
-		Vector3 magnitude = sub.data[0].Read<Vector3>();
-		autoScrollMagnitude = magnitude;
+		autoScrollMagnitude = sub.data[0].Read<Vector3>();
 	}
 	
 	private void SetScrollLock(Subscription subscription)
