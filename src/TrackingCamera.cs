@@ -173,9 +173,9 @@ public class TrackingCamera : GameScript
 	}
 	
 	private void CameraPan(Subscription sub){
-		Vector2 startTouch = sub.data[0].Read<Vector2>();
-		Vector2 startTouchInWindow = sub.data[1].Read<Vector2>();
-		Vector2 lastTouch = sub.data[2].Read<Vector2>();
+		Vector2 panPosition = sub.data[0].Read<Vector2>();
+		Vector2 panOrigin = sub.data[1].Read<Vector2>();
+		Vector2 panOffset = sub.data[2].Read<Vector2>();
 		Vector2 deltaTouch = sub.data[3].Read<Vector2>();
 		
 		// A full-screen drag maps to 11 world units across and 8 up. Half the screen width gives
