@@ -94,8 +94,8 @@ public class TrackingCamera : GameScript
 		}
 	}
 
-	void UpdateCameraSize(float v){
-		focusCamera.orthographicSize = v;
+	void UpdateCameraSize(float size){
+		focusCamera.orthographicSize = size;
 	}
 
 	private void StartFocus(){
