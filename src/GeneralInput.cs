@@ -302,10 +302,10 @@ public class GeneralInput : GameScript {
             }
         }
 
-        public void SetActive(bool flag) {
-            if (flag != active) {
+        public void SetActive(bool visible) {
+            if (visible != active) {
                 string message = "DpadBecameInvisible";
-                active = flag;
+                active = visible;
                 if (active) {
                     message = "DpadBecameVisible";
                 } else {
