@@ -313,8 +313,7 @@ public class GeneralInput : GameScript {
                     // listeners get a zero deflection before the hide.
                     SendEventsWithPosition(initialPosition);
                 }
-                Vector3 adjPos = new Vector3(initialPosition.x, initialPosition.y, initialPosition.z);
-                Dispatcher.SendMessage("Input", message, adjPos);
+                Dispatcher.SendMessage("Input", message, initialPosition);
             }
         }
 
