@@ -160,14 +160,14 @@ public class GeneralInput : GameScript {
                     break;
             }
 
-            bool state = panActive;
+            bool currentlyActive = panActive;
             // A change of panActive between before and after this touch marks the pan's end or
             // start for the next SendEvents.
-            if (previouslyActive != state && !state) {
+            if (previouslyActive != currentlyActive && !currentlyActive) {
                 panFinished = true;
             }
 
-            if (previouslyActive != state && state) {
+            if (previouslyActive != currentlyActive && currentlyActive) {
                 panBecameActive = true;
                 // The origin and start time are taken the moment the last required finger lands.
                 panOrigin = panPosition;
