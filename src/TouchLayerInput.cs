@@ -56,14 +56,14 @@ public class TouchLayerInput : GameScript {
         activeDragObject = null;
     }
 
-    private void StartDragOnObject(GameObject obj) {
+    private void StartDragOnObject(GameObject dragObject) {
         
         // A new touch ends any current drag first, so the old object always gets DragInputDidEnd.
         if (activeDragObject != null) {
             EndDrag();
         }
 
-        activeDragObject = obj;
+        activeDragObject = dragObject;
 
         SendMessage(activeDragObject.name, "DragInputDidStart");
         SendMessage("Input", "DragDidStart", activeDragObject.name);
