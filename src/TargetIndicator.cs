@@ -28,7 +28,7 @@ public class TargetIndicator : PlayfieldComponent {
 		ropeConnected = false;
 	}
 
-	bool CheckForWallIntersect (Vector3 fromPos, Vector3 toPos, string obj_name) {
+	bool IsClearOfWalls (Vector3 fromPos, Vector3 toPos, string targetName) {
 		RaycastHit hitInfo;
 		// Returns true when nothing on LevelGeometry blocks the line, so true means the path is
 		// clear.
@@ -75,7 +75,7 @@ public class TargetIndicator : PlayfieldComponent {
 		float distance = Vector3.Distance(fromPosition, toPosition);
 		// An empty name means no connectable target was found.
 		if (!dpadNeutral(dpad) && nextConnection.Length > 0 && (!ropeConnected || prevConnection != nextConnection)
-			&& CheckForWallIntersect(fromPosition, toPosition, nextConnection)) {
+			&& IsClearOfWalls(fromPosition, toPosition, nextConnection)) {
 			indicatorLineNodes[0] = toPosition;
 			indicatorLineNodes[1] = fromPosition;
 			ourTransform.position = toPosition;
