@@ -68,7 +68,7 @@ public class TargetIndicator : PlayfieldComponent {
 			dpad = Vector2.zero;
 		}
 
-		string nextConnection = Rope.GetNearestConnectableForPosition(fromPosition, ropeConnectionRange, ropeBindBias, (Vector3)dpad, "Player", prevConnection, ropeConnected);
+		string nextConnection = Rope.GetNearestConnectableForPosition(fromPosition, ropeConnectionRange, ropeBindBias, dpad, "Player", prevConnection, ropeConnected);
 		Vector3 toPosition = BlackBoard.Read<Vector3>(nextConnection, "Position");
 		
 		// Don't show the indicator line when rope is connected and there are no other connection targets

@@ -9,7 +9,7 @@ public class ThrowRopeToTarget : PlayfieldComponent
 	{
 		base.Start ();
 		// Reads the target's position once at start; later moves are not followed.
-		Vector2 position = (Vector2)BlackBoard.Read<Vector3> (target, "Position");
+		Vector2 position = BlackBoard.Read<Vector3> (target, "Position");
 		SendMessage (name, "ThrowRopeTo", position);
 	}
 }
