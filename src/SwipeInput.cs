@@ -38,8 +38,7 @@ public class SwipeInput : GameScript {
     }
 
     private void TouchDidStart(Subscription subscription){
-        Vector2 point = subscription.data[0].Read<Vector2>();
-        swipeStartPoint = point;
+        swipeStartPoint = subscription.data[0].Read<Vector2>();
     }
 
     private void Touch(Subscription subscription) {
